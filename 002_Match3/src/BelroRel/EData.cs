@@ -1,0 +1,8 @@
+namespace BelroRel
+{
+	[System.Serializable]
+	public class EData : EObject
+	{
+		public int id;
+	}
+}

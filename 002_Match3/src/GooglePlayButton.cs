@@ -1,0 +1,53 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class GooglePlayButton : MonoBehaviour
+{
+    public Button button;
+    bool waitingResponse;
+    
+    /// <summary>
+    /// The listener is added on every enable but never removed on disable, so enabling the button
+    /// again adds OnClick once more.
+    /// </summary>
+    void OnEnable()
+    {
+        GooglePlayConnection.ActionConnectionResultReceived += ActionConnectionResultReceived;
+        button.onClick.AddListener(OnClick);
+        if (Loader.authenticatedSuccess)
+        {
+            button.interactable = false;
+        }
+    }
+
+    void OnDisable()
+    {
+        GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
+    }
+
+    void OnClick()
+    {
+        // Connect is only called when no connection attempt is running and none is made.
+        if (waitingResponse == false && GooglePlayConnection.State != GPConnectionState.STATE_CONNECTING && GooglePlayConnection.State != GPConnectionState.STATE_CONNECTED)
+        {
+            SA.Common.Pattern.Singleton<GooglePlusAPI>.Instance.ClearDefaultAccount();
+            SA.Common.Pattern.Singleton<GooglePlayConnection>.Instance.Connect();
+        }
+    }
+
+    void ActionConnectionResultReceived (GooglePlayConnectionResult result)
+    {
+        Debug.Log("ActionConnectionResultReceived IsSuccess: " + result.IsSuccess + " Code: " + result.code);
+        if (result.IsSuccess)
+        {
+            button.interactable = false;
+            // waitingResponse is never set to true here, so this success callback runs only if
+            // other code sets it.
+            if (waitingResponse)
+            {
+                GameData.instance.OnUserAuthenticatedSuccessfully();
+            }
+        }
+        waitingResponse = false;
+    }
+}
