@@ -14,7 +14,7 @@ namespace Match3
 			base.OnStateChange(newState, oldState);
 			switch (newState)
 			{
-				case Match3.LevelObject.LevelObjectState.HitWait:
+				case Match3.LevelObject.LevelObjectState.Idle:
 					// Row 0 is the bottom row. The cell lock keeps other pieces from entering
 					// while the food is destroyed.
 					if (cell.y == 0)

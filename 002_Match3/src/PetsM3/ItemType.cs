@@ -1,0 +1,9 @@
+namespace PetsM3
+{
+    public enum ItemType
+    {
+        Furniture,
+        Pet,
+        Room
+    }
+}
