@@ -22,7 +22,10 @@ public class RoomItemManager : MonoBehaviour
     public float minScale = 0.8f;
     public float maxScale = 1f;
     public int maxPets = 3;
-    public int maxFurniture = 30;
+    /// <summary>
+    /// Room enough to earn every star: the biggest room's 6000 glory takes 50 of the dearest item.
+    /// </summary>
+    public int maxFurniture = 50;
 
     void Awake()
     {

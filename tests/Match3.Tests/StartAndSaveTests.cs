@@ -1,0 +1,75 @@
+using System.IO;
+using SA.Common.Pattern;
+using Xunit;
+
+/// <summary>Jobs 2 and 3: start-up with consent, and progress saved and read back.</summary>
+public class StartAndSaveTests
+{
+    [Fact]
+    public void FirstStartAsksConsentThenOpensMenuWithDefaultData()
+    {
+        Player.Start();
+        string screen = Player.Do("wait 2", "show");
+        Assert.Contains("scene: loader", screen);
+        Assert.Contains("Title: Privacy Policy", screen);
+        Assert.Contains("[Accept] Accept", screen);
+
+        screen = Player.Do("click Accept", "wait 1", "show");
+        Assert.Contains("scene: main_menu", screen);
+        Assert.Contains("Silver: 1000", screen);
+        Assert.Contains("Crystals: 0", screen);
+        Assert.Contains("Lives: 5", screen);
+        Assert.Contains("Room 2000: empty", screen);
+        Assert.Equal(2000, GameData.instance.currentRoomId);
+        Assert.Equal(0, GameData.instance.currentLevel);
+    }
+
+    [Fact]
+    public void ProgressIsSavedAndReadBackOnTheNextStart()
+    {
+        string folder = Player.Menu();
+        Assert.Contains("Silver: 900", Player.Buy("InteriorsTab", 1));
+        Player.Do("quit");
+
+        Player.Start("loader", folder);
+        string screen = Player.Do("wait 1", "show");
+        Assert.DoesNotContain("Privacy Policy", screen);
+        Assert.Contains("Silver: 900", screen);
+        Assert.Matches(@"Room 2000: Chair \(", screen);
+    }
+
+    /// <summary>
+    /// Another device leaves a cloud copy; of it and the local copy the one played longer wins,
+    /// and a winning local copy is sent back to the cloud.
+    /// </summary>
+    [Fact]
+    public void OfLocalAndCloudCopiesTheLongerPlayedWins()
+    {
+        string folder = Player.Menu();
+        Player.Do("pause", "resume");
+        float localPlayTime = GameData.instance.totalPlayTime;
+        Assert.True(localPlayTime > 0f);
+
+        SaveInCloud(555, 5000f);
+        Player.Start("loader", folder);
+        Assert.Contains("Silver: 555", Player.Do("wait 1", "show"));
+        Assert.InRange(GameData.instance.totalPlayTime, 5000f, 5002f);
+
+        SaveInCloud(333, 0f);
+        Player.Start("loader", folder);
+        Assert.Contains("Silver: 1000", Player.Do("wait 1", "show"));
+        Assert.InRange(GameData.instance.totalPlayTime, localPlayTime, localPlayTime + 2f);
+        string cloud = File.ReadAllText(Path.Combine(folder, "Snapshots", "SaveGame_Debug.snapshot"));
+        Assert.Contains("\"TotalPlayedTime\":" + (int)localPlayTime * 1000L, cloud);
+    }
+
+    /// <summary>The other device's save: the game's data with its money and play time.</summary>
+    static void SaveInCloud(int silver, float playTime)
+    {
+        GameData data = GameData.instance;
+        data.silverMoney = silver;
+        data.totalPlayTime = playTime;
+        Singleton<GooglePlaySavedGamesManager>.Instance.CreateNewSnapshot("SaveGame_Debug", "other device", null, data.CreateSaveData(), (long)(playTime * 1000));
+        Player.Do("wait 0.1");
+    }
+}
