@@ -39,6 +39,8 @@ public static class Game
         Prefabs.Register();
         LoaderScene.Register();
         MainMenuScene.Register();
+        PlayScene.Register();
+        EditorScenes.Register();
 
         string url = (string)typeof(ServerDataAPI).GetField("apiUrl", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         var server = new LevelServer(Application.persistentDataPath, Path.Combine(AppContext.BaseDirectory, "users.json"));

@@ -152,7 +152,8 @@ public class LevelServer
             }
             case "save_level_results":
             {
-                Row row = ById(Number(form, "id"));
+                // The game sends the level's level_id as "id": the results go to its current version.
+                Row row = Actual(Number(form, "id"));
                 row.count_results++;
                 File.AppendAllText(Path.Combine(resultsFolder, row.id + ".jsonl"), Field(form, "data").Replace("\n", " ") + "\n");
                 Store();

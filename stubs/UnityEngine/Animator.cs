@@ -137,6 +137,12 @@ namespace UnityEngine
                 nextEvent++;
         }
 
+        /// <summary>Its object was turned off: as in Unity, it starts again from the default state.</summary>
+        internal void Rewind()
+        {
+            state = null;
+        }
+
         /// <summary>Called each frame after the coroutines: the clip runs on and its due events fire.</summary>
         internal void Advance(float deltaTime)
         {

@@ -103,6 +103,8 @@ namespace UnityEngine
                     m.StopAllCoroutines();
                     m.Sleep();
                 }
+                else if (c is Animator a)
+                    a.Rewind();
             foreach (var t in g._transform.children.ToArray())
                 Deactivate(t.go);
         }

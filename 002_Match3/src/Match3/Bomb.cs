@@ -8,7 +8,7 @@ namespace Match3
         public AudioClip boomEffectClip;
         public float boomEffectScale = 1.0f;
 
-        public float power = 1.2f;
+        public float power = 1.5f;
 
         protected override void OnLevelObjectHit(bool isMatch, float delay)
         {
@@ -44,7 +44,7 @@ namespace Match3
                 level.AddSuperBonusValue(superBonusAdd, cell);
                 info.MarkHited(0.25f);
                 // Scans a square of ceil(power) around the bomb, then keeps cells within a circle
-                // of radius power; power 1.2 gives the 8 nearest cells but not cells two steps
+                // of radius power; power 1.5 gives the 8 nearest cells but not cells two steps
                 // away.
                 int intPower = Mathf.CeilToInt(power);
                 for (int x = cell.x - intPower; x <= cell.x + intPower; x++)

@@ -961,7 +961,7 @@ namespace Match3
             if (modePanel != null)
             {
                 GameObject buttonNone = Instantiate<GameObject>(Resources.Load<GameObject>("UI/EditorItemButton"));
-                Transform palette = modePanel.panel.GetComponentInChildren<GridLayoutGroup>().transform;
+                Transform palette = modePanel.panel.GetComponentInChildren<GridLayoutGroup>(true).transform;
                 buttonNone.transform.SetParent(palette);
                 buttonNone.transform.localScale = Vector3.one;
 
