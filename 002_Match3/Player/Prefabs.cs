@@ -10,14 +10,14 @@ public static class Prefabs
 {
     public static void Register()
     {
-        Build.Prefab("UI/Window", Window);
-        Build.Prefab("UI/WindowMessage", WindowMessage);
-        Build.Prefab("UI/SimpleMessageBox", MessageBox);
-        Build.Prefab("UI/BuyCrystalsDialog", BuyCrystalsDialog);
-        Build.Prefab("AudioManager", AudioManager);
-        Build.Prefab("NewAchievementThumbnail", NewAchievementThumbnail);
-        Build.Prefab("CrystalsReceived", CrystalsReceived);
-        Build.Prefab("RewardedCoins", RewardedCoins);
+        Host.RegisterPrefab("UI/Window", Window);
+        Host.RegisterPrefab("UI/WindowMessage", WindowMessage);
+        Host.RegisterPrefab("UI/SimpleMessageBox", MessageBox);
+        Host.RegisterPrefab("UI/BuyCrystalsDialog", BuyCrystalsDialog);
+        Host.RegisterPrefab("AudioManager", AudioManager);
+        Host.RegisterPrefab("NewAchievementThumbnail", NewAchievementThumbnail);
+        Host.RegisterPrefab("CrystalsReceived", CrystalsReceived);
+        Host.RegisterPrefab("RewardedCoins", RewardedCoins);
     }
 
     /// <summary>A window: the fade behind it, a header, the content's place and a close button.</summary>

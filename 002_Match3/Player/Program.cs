@@ -15,7 +15,7 @@ using UnityEngine.UI;
 public static class Game
 {
     /// <summary>Game time run after each command, so that the game reacts.</summary>
-    public static float settleTime = 0.5f;
+    const float settleTime = 0.5f;
 
     /// <summary>What `show` adds below the screen's objects in a scene (the play scene's board).</summary>
     public static readonly Dictionary<string, Func<string>> views = new Dictionary<string, Func<string>>();
@@ -129,7 +129,7 @@ public static class Game
     }
 
     /// <summary>An object's name as shown: a copy's "(Clone)" is left out.</summary>
-    static string Shown(GameObject go)
+    public static string Shown(GameObject go)
     {
         return go.name.Replace("(Clone)", "");
     }

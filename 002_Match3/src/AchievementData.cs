@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -30,36 +31,12 @@ public class AchievementData
     /// </summary>
     internal static List<NewAchievement> GetNewAchievements()
     {
-        var result = new List<NewAchievement>();
-        foreach (Achievement achievement in instance.achievements)
-        {
-            for (int i = 0; i < achievement.stages.Count; i++)
-            {
-                if (achievement.IsStageCompleted(i) && !achievement.IsAchievementShown(i))
-                {
-                    result.Add(new NewAchievement() { achievement = achievement, stage = i });
-                }
-            }
-        }
-
-        return result;
+        return GetStages((achievement, i) => achievement.IsStageCompleted(i) && !achievement.IsAchievementShown(i));
     }
 
     public static int GetCountNotReceivedBonuses()
     {
-        int count = 0;
-        foreach (Achievement achievement in instance.achievements)
-        {
-            for (int i = 0; i < achievement.stages.Count; i++)
-            {
-                if (achievement.IsAchievementShown(i) && !achievement.IsBonusReceived(i))
-                {
-                    count++;
-                }
-            }
-        }
-
-        return count;
+        return GetNotReceivedBonuses().Count;
     }
 
     /// <summary>
@@ -68,16 +45,10 @@ public class AchievementData
     public static int ReceiveBonuses()
     {
         int crystals = 0;
-        foreach (Achievement achievement in instance.achievements)
+        foreach (NewAchievement earned in GetNotReceivedBonuses())
         {
-            for (int i = 0; i < achievement.stages.Count; i++)
-            {
-                if (achievement.IsAchievementShown(i) && !achievement.IsBonusReceived(i))
-                {
-                    GameData.instance.GetAchievement(achievement.id).receivedBonuses.Add(i);
-                    crystals += achievement.stages[i].bonus;
-                }
-            }
+            GameData.instance.GetAchievement(earned.achievement.id).receivedBonuses.Add(earned.stage);
+            crystals += earned.achievement.stages[earned.stage].bonus;
         }
 
         if (crystals > 0)
@@ -88,5 +59,30 @@ public class AchievementData
         }
 
         return crystals;
+    }
+
+    /// <summary>
+    /// Earned stages (pop-up shown) whose bonus was not received yet.
+    /// </summary>
+    static List<NewAchievement> GetNotReceivedBonuses()
+    {
+        return GetStages((achievement, i) => achievement.IsAchievementShown(i) && !achievement.IsBonusReceived(i));
+    }
+
+    static List<NewAchievement> GetStages(Func<Achievement, int, bool> match)
+    {
+        var result = new List<NewAchievement>();
+        foreach (Achievement achievement in instance.achievements)
+        {
+            for (int i = 0; i < achievement.stages.Count; i++)
+            {
+                if (match(achievement, i))
+                {
+                    result.Add(new NewAchievement() { achievement = achievement, stage = i });
+                }
+            }
+        }
+
+        return result;
     }
 }

@@ -29,6 +29,6 @@ public class AchievementInfo
         var d = (Dictionary<byte, object>)data;
         achievementId = (string)d[IdKey];
         completedStages = ((List<object>)d[CompletedStagesKey]).ConvertAll(s => Convert.ToInt32(s));
-        receivedBonuses = d.ContainsKey(ReceivedBonusesKey) ? ((List<object>)d[ReceivedBonusesKey]).ConvertAll(s => Convert.ToInt32(s)) : new List<int>();
+        receivedBonuses = ((List<object>)d[ReceivedBonusesKey]).ConvertAll(s => Convert.ToInt32(s));
     }
 }

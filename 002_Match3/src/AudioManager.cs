@@ -16,9 +16,6 @@ public class AudioManager : MonoBehaviour
     public AudioMixerGroup musicGroup;
     public AudioMixerGroup soundGroup;
 
-    float _musicVolume = 1f;
-    float _soundVolume = 1f;
-
     public static AudioManager instance
     {
         get
@@ -35,10 +32,9 @@ public class AudioManager : MonoBehaviour
 
     public float musicVolume
     {
-        get { return _musicVolume; }
+        get { return PlayerPrefs.GetFloat(MusicVolumeKey, 1f); }
         set
         {
-            _musicVolume = value;
             PlayerPrefs.SetFloat(MusicVolumeKey, value);
             Apply(musicGroup, MusicVolumeKey, value);
         }
@@ -46,10 +42,9 @@ public class AudioManager : MonoBehaviour
 
     public float soundVolume
     {
-        get { return _soundVolume; }
+        get { return PlayerPrefs.GetFloat(SoundVolumeKey, 1f); }
         set
         {
-            _soundVolume = value;
             PlayerPrefs.SetFloat(SoundVolumeKey, value);
             Apply(soundGroup, SoundVolumeKey, value);
         }
@@ -58,10 +53,8 @@ public class AudioManager : MonoBehaviour
     void Awake()
     {
         _instance = this;
-        _musicVolume = PlayerPrefs.GetFloat(MusicVolumeKey, 1f);
-        _soundVolume = PlayerPrefs.GetFloat(SoundVolumeKey, 1f);
-        Apply(musicGroup, MusicVolumeKey, _musicVolume);
-        Apply(soundGroup, SoundVolumeKey, _soundVolume);
+        Apply(musicGroup, MusicVolumeKey, musicVolume);
+        Apply(soundGroup, SoundVolumeKey, soundVolume);
     }
 
     /// <summary>

@@ -12,8 +12,8 @@ using System.Text;
 public static class JSONExtender
 {
     /// <summary>
-    /// Copies the values onto the target's public fields and writable properties of the same
-    /// name; the others keep their values.
+    /// Copies the values onto the target's public fields of the same name; the others keep their
+    /// values.
     /// </summary>
     public static void LoadInto(this Hashtable data, object target)
     {
@@ -22,13 +22,6 @@ public static class JSONExtender
             if (data.ContainsKey(field.Name))
             {
                 field.SetValue(target, ConvertValue(data[field.Name], field.FieldType));
-            }
-        }
-        foreach (PropertyInfo property in target.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
-        {
-            if (property.CanWrite && property.GetIndexParameters().Length == 0 && data.ContainsKey(property.Name))
-            {
-                property.SetValue(target, ConvertValue(data[property.Name], property.PropertyType), null);
             }
         }
     }
@@ -40,41 +33,25 @@ public static class JSONExtender
 
     static object ConvertValue(object value, Type type)
     {
-        if (value == null)
-        {
-            return type.IsValueType ? Activator.CreateInstance(type) : null;
-        }
-        if (type.IsInstanceOfType(value))
+        if (value == null || type.IsInstanceOfType(value))
         {
             return value;
         }
         if (type.IsEnum)
         {
-            return value is string ? Enum.Parse(type, (string)value) : Enum.ToObject(type, Convert.ToInt64(value));
+            return Enum.ToObject(type, Convert.ToInt64(value));
         }
         if (value is Hashtable)
         {
-            // Boxed, so a struct gets its fields too.
             object obj = Activator.CreateInstance(type);
             ((Hashtable)value).LoadInto(obj);
             return obj;
         }
         if (value is ArrayList)
         {
-            ArrayList list = (ArrayList)value;
-            if (type.IsArray)
-            {
-                Array array = Array.CreateInstance(type.GetElementType(), list.Count);
-                for (int i = 0; i < list.Count; i++)
-                {
-                    array.SetValue(ConvertValue(list[i], type.GetElementType()), i);
-                }
-                return array;
-            }
-
             IList result = (IList)Activator.CreateInstance(type);
-            Type elementType = type.IsGenericType ? type.GetGenericArguments()[0] : typeof(object);
-            foreach (object item in list)
+            Type elementType = type.GetGenericArguments()[0];
+            foreach (object item in (ArrayList)value)
             {
                 result.Add(ConvertValue(item, elementType));
             }
@@ -136,11 +113,7 @@ public static class JSONExtender
         {
             builder.Append(Convert.ToInt64(value));
         }
-        else if (value is float)
-        {
-            builder.Append(((float)value).ToString("R", CultureInfo.InvariantCulture));
-        }
-        else if (value is IConvertible && !(value is char) && !(value is DateTime))
+        else if (value is IConvertible)
         {
             builder.Append(((IConvertible)value).ToString(CultureInfo.InvariantCulture));
         }

@@ -23,7 +23,6 @@ public class PrivacyPolicyAcceptScreen : MonoBehaviour
     void OnAcceptClick()
     {
         PlayerPrefs.SetInt(AgreedKey, 1);
-        PlayerPrefs.Save();
         gameObject.SetActive(false);
     }
 }

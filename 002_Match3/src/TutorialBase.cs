@@ -5,16 +5,7 @@ public enum TutorialID
     None,
     Swap,
     Bomb,
-    SuperBonus,
-    Locker,
-    Plate,
-    Portal,
-    Fan,
-    Food,
-    Gift,
-    Targets,
-    Moves,
-    Bonuses
+    Plate
 }
 
 public enum TutorialType

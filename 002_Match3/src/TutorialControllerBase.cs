@@ -95,15 +95,7 @@ public class TutorialControllerBase : MonoBehaviour
 
     protected virtual void ShowCharacter()
     {
-        if (characterGO == null)
-        {
-            return;
-        }
-
-        characterGO.SetActive(true);
-        characterGO.transform.SetParent(uiCanvas.transform, false);
-        characterAnimator.SetBool("Show", true);
-        characterGO.GetComponent<ITutorialCharacter>().ShowMessage(currentTutorial.message);
+        // Subclasses place the character and show the tutorial's message.
     }
 
     /// <summary>

@@ -38,9 +38,4 @@ public struct Vector2i
     {
         return (x << 16) ^ (ushort)y;
     }
-
-    public override string ToString()
-    {
-        return "(" + x + ", " + y + ")";
-    }
 }

@@ -8,7 +8,7 @@ using System.Text.Json;
 
 public class LevelServer
 {
-    public const int WrongCode = 1, NoRights = 2, UnknownLevel = 3, UnknownMethod = 4;
+    const int WrongCode = 1, NoRights = 2, UnknownLevel = 3, UnknownMethod = 4;
 
     class User
     {

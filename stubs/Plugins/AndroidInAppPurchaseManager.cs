@@ -58,8 +58,8 @@ public class BillingResult
 
 public class AndroidInventory
 {
-    public List<GooglePurchaseTemplate> Purchases { get; private set; } = new List<GooglePurchaseTemplate>();
-    public List<GoogleProductTemplate> Products { get; private set; } = new List<GoogleProductTemplate>();
+    public List<GooglePurchaseTemplate> Purchases { get; } = new List<GooglePurchaseTemplate>();
+    public List<GoogleProductTemplate> Products { get; } = new List<GoogleProductTemplate>();
 
     public GoogleProductTemplate GetProductDetails(string SKU)
     {
@@ -95,7 +95,7 @@ public class AndroidInAppPurchaseManager : Singleton<AndroidInAppPurchaseManager
     public bool IsConnectingToServiceInProcess { get; private set; }
     public bool IsProductRetrievingInProcess { get; private set; }
     public bool IsInventoryLoaded { get; private set; }
-    public AndroidInventory Inventory { get; private set; } = new AndroidInventory();
+    public AndroidInventory Inventory { get; } = new AndroidInventory();
 
     public void Connect()
     {

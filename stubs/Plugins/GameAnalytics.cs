@@ -5,9 +5,6 @@ namespace GameAnalyticsSDK
 {
     public enum GAErrorSeverity
     {
-        Debug,
-        Info,
-        Warning,
         Error,
         Critical
     }

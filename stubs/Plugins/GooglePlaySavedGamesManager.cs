@@ -38,14 +38,8 @@ public class GP_SpanshotLoadResult : GooglePlayResult
 /// </summary>
 public class GP_SnapshotConflict
 {
-    public GP_Snapshot Snapshot { get; private set; }
-    public GP_Snapshot ConflictingSnapshot { get; private set; }
-
-    internal GP_SnapshotConflict(GP_Snapshot snapshot, GP_Snapshot conflictingSnapshot)
-    {
-        Snapshot = snapshot;
-        ConflictingSnapshot = conflictingSnapshot;
-    }
+    public GP_Snapshot Snapshot { get; }
+    public GP_Snapshot ConflictingSnapshot { get; }
 
     /// <summary>
     /// Keeps the chosen version and reports it as the loaded snapshot.
@@ -154,18 +148,11 @@ public class GooglePlaySavedGamesManager : Singleton<GooglePlaySavedGamesManager
 
 public class SA_StatusBar
 {
-    static string statusText = string.Empty;
-
     /// <summary>
     /// The plugin's on-screen status line; the stand-in writes it to the log.
     /// </summary>
     public static string text
     {
-        get { return statusText; }
-        set
-        {
-            statusText = value;
-            Debug.Log("Status: " + value);
-        }
+        set { Debug.Log("Status: " + value); }
     }
 }

@@ -10,6 +10,6 @@ namespace UnityEngine.UI.Extensions
         {
         }
 
-        public HrefClickEvent onHrefClick { get; set; } = new HrefClickEvent();
+        public HrefClickEvent onHrefClick { get; } = new HrefClickEvent();
     }
 }

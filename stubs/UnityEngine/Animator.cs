@@ -10,23 +10,16 @@ namespace UnityEngine
         public float time;
         public string functionName;
         public string stringParameter;
-        public float floatParameter;
-        public int intParameter;
     }
 
     public struct AnimatorStateInfo
     {
         readonly string state;
 
-        internal AnimatorStateInfo(string state, float normalizedTime, float length)
+        internal AnimatorStateInfo(string state)
         {
             this.state = state;
-            this.normalizedTime = normalizedTime;
-            this.length = length;
         }
-
-        public float normalizedTime { get; }
-        public float length { get; }
 
         public bool IsName(string name)
         {
@@ -35,9 +28,9 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Records the state that the scripts play, the triggers and bools they set, and fires the
-    /// events of the clips that the host gives (AddClip) at their times, by SendMessage on the
-    /// object. The first clip added is the default state; a clip named as a trigger plays on it.
+    /// Records the state that the scripts play and the bools they set, and fires the events of the
+    /// clips that the host gives (AddClip) at their times, by SendMessage on the object. The first
+    /// clip added is the default state; a clip named as a trigger plays on it.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -55,11 +48,8 @@ namespace UnityEngine
         [NonSerialized] int plays;
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 
-        /// <summary>States played, in order (host side, for tests and the console).</summary>
+        /// <summary>States played, in order (host side, for tests).</summary>
         public readonly List<string> played = new List<string>();
-
-        /// <summary>Triggers set, in order.</summary>
-        public readonly List<string> triggers = new List<string>();
 
         public float playbackTime { get; set; }
 
@@ -107,7 +97,6 @@ namespace UnityEngine
 
         public void SetTrigger(string name)
         {
-            triggers.Add(name);
             if (clips.ContainsKey(name))
                 Begin(name, 0f);
         }
@@ -115,8 +104,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             EnsureState();
-            float length = state != null && clips.TryGetValue(state, out var clip) ? clip.length : 0f;
-            return new AnimatorStateInfo(state, length > 0f ? stateTime / length : 0f, length);
+            return new AnimatorStateInfo(state);
         }
 
         void EnsureState()

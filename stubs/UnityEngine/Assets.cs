@@ -15,11 +15,6 @@ namespace UnityEngine
     {
         readonly byte[] data;
 
-        public TextAsset(string text)
-        {
-            data = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         internal TextAsset(byte[] data)
         {
             this.data = data;
@@ -29,17 +24,11 @@ namespace UnityEngine
         {
             get { return new StreamReader(new MemoryStream(data), Encoding.UTF8, true).ReadToEnd(); }
         }
-
-        public byte[] bytes
-        {
-            get { return data; }
-        }
     }
 
-    /// <summary>A blank picture; its bounds (local, in world units) default to one unit square.</summary>
+    /// <summary>A blank picture.</summary>
     public class Sprite : Object
     {
-        public Bounds bounds = new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f));
     }
 
     public class AudioClip : Object
@@ -64,24 +53,22 @@ namespace UnityEngine
 
     public enum TextureWrapMode
     {
-        Repeat,
         Clamp
     }
 
     public enum FilterMode
     {
-        Point,
-        Bilinear,
         Trilinear
     }
 
+    // The sampling settings are kept; nothing samples.
     public class Texture : Object
     {
         public int width;
         public int height;
         public TextureWrapMode wrapMode;
-        public FilterMode filterMode = FilterMode.Bilinear;
-        public int anisoLevel = 1;
+        public FilterMode filterMode;
+        public int anisoLevel;
     }
 
     /// <summary>
@@ -96,10 +83,6 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-        }
-
-        internal Texture2D() : this(2, 2, TextureFormat.RGBA32, false)
-        {
         }
 
         /// <summary>Keeps the bytes; a PNG header gives the texture its size.</summary>

@@ -1,22 +1,12 @@
 // Stand-in for the Unity engine: audio mixer and its groups (no sound is mixed).
-using System.Collections.Generic;
-
 namespace UnityEngine.Audio
 {
-    // Holds the values set on its exposed parameters.
     public class AudioMixer : Object
     {
-        readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
-
+        /// <summary>There is no sound to mix: the exposed parameter is not kept.</summary>
         public bool SetFloat(string name, float value)
         {
-            parameters[name] = value;
             return true;
-        }
-
-        public bool GetFloat(string name, out float value)
-        {
-            return parameters.TryGetValue(name, out value);
         }
     }
 

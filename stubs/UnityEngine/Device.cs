@@ -1,51 +1,50 @@
 // Stand-in for the Unity engine: the device (Time, Input, Screen, Application).
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
 {
-    /// <summary>The clock advances by the host's fixed step each frame.</summary>
+    /// <summary>The clock advances by the host's fixed step each frame; time is never scaled.</summary>
     public static class Time
     {
         public static float time { get; private set; }
         public static float deltaTime { get; internal set; }
-        public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
         internal const float fixedDeltaTime = 0.02f;
+
+        public static float realtimeSinceStartup
+        {
+            get { return time; }
+        }
 
         internal static void Step(float step)
         {
             frameCount++;
             deltaTime = step;
             time += step;
-            realtimeSinceStartup += step;
         }
 
         internal static void Reset()
         {
-            time = deltaTime = realtimeSinceStartup = 0f;
+            time = deltaTime = 0f;
             frameCount = 0;
         }
     }
 
     public enum KeyCode
     {
-        None = 0,
         F8 = 289,
         F10 = 291
     }
 
     /// <summary>
-    /// Mouse (button 0) and keys as the host sets them; a press or release shows as Down/Up during
-    /// the next frame only.
+    /// The mouse (button 0) as the host sets it; a press or release shows as Down/Up during the
+    /// next frame only.
     /// </summary>
     public static class Input
     {
         static Vector3 mouse;
         static bool held, down, up;
-        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition
         {
@@ -67,9 +66,10 @@ namespace UnityEngine
             return button == 0 && up;
         }
 
+        /// <summary>The phone has no keyboard: no key is ever pressed.</summary>
         public static bool GetKeyDown(KeyCode key)
         {
-            return keysDown.Contains(key);
+            return false;
         }
 
         /// <summary>Host side: moves the mouse (screen pixels) and presses or releases button 0.</summary>
@@ -83,19 +83,9 @@ namespace UnityEngine
             held = pressed;
         }
 
-        /// <summary>Host side: presses or releases a key.</summary>
-        public static void SetKey(KeyCode key, bool pressed)
-        {
-            if (pressed && keys.Add(key))
-                keysDown.Add(key);
-            if (!pressed)
-                keys.Remove(key);
-        }
-
         internal static void EndFrame()
         {
             down = up = false;
-            keysDown.Clear();
         }
 
         internal static void Reset()
@@ -103,7 +93,6 @@ namespace UnityEngine
             EndFrame();
             held = false;
             mouse = new Vector3(0f, 0f, 0f);
-            keys.Clear();
         }
     }
 

@@ -13,8 +13,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.RemoveAll(c => c.Equals(call)); }
-        public void RemoveAllListeners() { calls.Clear(); }
 
         public void Invoke()
         {
@@ -29,7 +27,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { calls.RemoveAll(c => c.Equals(call)); }
-        public void RemoveAllListeners() { calls.Clear(); }
 
         public void Invoke(T0 arg0)
         {

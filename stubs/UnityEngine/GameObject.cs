@@ -23,10 +23,6 @@ namespace UnityEngine
         internal bool keep;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -38,11 +34,6 @@ namespace UnityEngine
         public Transform transform
         {
             get { return _transform; }
-        }
-
-        public bool activeSelf
-        {
-            get { return _active; }
         }
 
         public bool activeInHierarchy

@@ -12,8 +12,8 @@ namespace UnityEngine
     /// </summary>
     public static class Host
     {
-        public static string resourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
-        public static float frameStep = 1f / 30f;
+        internal static readonly string resourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+        internal const float frameStep = 1f / 30f;
         public static string activeScene { get; private set; }
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
@@ -175,11 +175,6 @@ namespace UnityEngine
             MarkPrefab(built);
             prefabs[path] = built;
             return built;
-        }
-
-        internal static IEnumerable<string> PrefabPaths()
-        {
-            return prefabBuilders.Keys.ToList();
         }
 
         static void MarkPrefab(GameObject g)

@@ -148,18 +148,9 @@ namespace UnityEngine
 
         static object Adapt(object arg, Type type)
         {
-            // An animation event hands its parameter of the type the method takes.
+            // An animation event hands its string parameter to a method that takes one.
             if (arg is AnimationEvent e && !type.IsInstanceOfType(arg))
-            {
-                if (type == typeof(string))
-                    arg = e.stringParameter;
-                else if (type == typeof(float))
-                    arg = e.floatParameter;
-                else if (type == typeof(int))
-                    arg = e.intParameter;
-                else
-                    arg = null;
-            }
+                arg = type == typeof(string) ? e.stringParameter : null;
             if (arg == null)
                 return type.IsValueType ? Activator.CreateInstance(type) : null;
             return type.IsInstanceOfType(arg) ? arg : Convert.ChangeType(arg, type);

@@ -47,11 +47,6 @@ namespace UnityEngine
             return RuntimeHelpers.GetHashCode(this);
         }
 
-        public override string ToString()
-        {
-            return name + " (" + GetType().FullName + ")";
-        }
-
         /// <summary>Destroyed at the end of the frame; until then the object is still alive.</summary>
         public static void Destroy(Object obj)
         {
@@ -82,7 +77,7 @@ namespace UnityEngine
             return (T)Clone(original, parent, false, default(Vector3), default(Quaternion));
         }
 
-        /// <summary>First component (or GameObject) of the type on an active object in the scene.</summary>
+        /// <summary>First component of the type on an active object in the scene.</summary>
         public static T FindObjectOfType<T>() where T : Object
         {
             var all = FindObjectsOfType<T>();
@@ -92,18 +87,9 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var found = new List<T>();
-            if (typeof(T) == typeof(GameObject))
-            {
-                foreach (var g in Host.objects)
-                    if (g is T t && g.activeInHierarchy)
-                        found.Add(t);
-            }
-            else
-            {
-                foreach (var c in Host.components)
-                    if (c is T t && c && c.go.activeInHierarchy)
-                        found.Add(t);
-            }
+            foreach (var c in Host.components)
+                if (c is T t && c && c.go.activeInHierarchy)
+                    found.Add(t);
             return found.ToArray();
         }
 

@@ -47,22 +47,10 @@ namespace UnityEngine
             return new Vector3(0.5f + local.x / (2f * w), 0.5f + local.y / (2f * h), local.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            float h = orthographicSize, w = h * PixelWidth / PixelHeight;
-            var local = new Vector3((position.x - 0.5f) * 2f * w, (position.y - 0.5f) * 2f * h, position.z);
-            return transform.position + transform.rotation * local;
-        }
-
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var v = WorldToViewportPoint(position);
             return new Vector3(v.x * PixelWidth, v.y * PixelHeight, v.z);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(new Vector3(position.x / PixelWidth, position.y / PixelHeight, position.z));
         }
     }
 
@@ -71,8 +59,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Its bounds are its local box (localBounds, set by the host; a sprite renderer's comes from
-    /// its sprite) carried into world space by the transform.
+    /// Its bounds are its local box (localBounds: one unit square, or the picture's box that the
+    /// host sets) carried into world space by the transform.
     /// </summary>
     public class Renderer : Component
     {
@@ -80,14 +68,9 @@ namespace UnityEngine
         public int sortingLayerID;
         public Bounds localBounds = new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f));
 
-        internal virtual Bounds Local
-        {
-            get { return localBounds; }
-        }
-
         public Bounds bounds
         {
-            get { return WorldBox(transform, Local); }
+            get { return WorldBox(transform, localBounds); }
         }
 
         /// <summary>The world-space box around the local box's eight corners.</summary>
@@ -110,23 +93,10 @@ namespace UnityEngine
         public Color color = Color.white;
         public bool flipX;
         public bool flipY;
-
-        internal override Bounds Local
-        {
-            get { return sprite ? sprite.bounds : localBounds; }
-        }
-    }
-
-    public class Collider : Component
-    {
-        public virtual Bounds bounds
-        {
-            get { return new Bounds(transform.position, Vector3.zero); }
-        }
     }
 
     /// <summary>Added to an object with a renderer, it fits the renderer's local box, as in Unity.</summary>
-    public class BoxCollider : Collider
+    public class BoxCollider : Component
     {
         public Vector3 center;
         public Vector3 size = Vector3.one;
@@ -135,11 +105,11 @@ namespace UnityEngine
         {
             if (renderer == null)
                 return;
-            center = renderer.Local.center;
-            size = renderer.Local.size;
+            center = renderer.localBounds.center;
+            size = renderer.localBounds.size;
         }
 
-        public override Bounds bounds
+        public Bounds bounds
         {
             get { return Renderer.WorldBox(transform, new Bounds(center, size)); }
         }
@@ -185,8 +155,7 @@ namespace UnityEngine
 
     public enum EventType
     {
-        Repaint = 7,
-        Layout = 8
+        Repaint = 7
     }
 
     /// <summary>The GUI event being handled; the engine calls OnGUI once a frame for Repaint.</summary>

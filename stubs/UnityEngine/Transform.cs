@@ -69,7 +69,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return _parent; }
-            set { SetParent(value); }
         }
 
         public Transform root
@@ -132,7 +131,7 @@ namespace UnityEngine
         }
 
         /// <summary>A descendant by name or path ("a/b/c"), inactive ones included.</summary>
-        public Transform Find(string name)
+        public Transform FindChild(string name)
         {
             var t = this;
             foreach (var part in name.Split('/'))
@@ -149,11 +148,6 @@ namespace UnityEngine
                 t = next;
             }
             return t;
-        }
-
-        public Transform FindChild(string name)
-        {
-            return Find(name);
         }
 
         public Vector3 TransformPoint(Vector3 position)
@@ -178,14 +172,14 @@ namespace UnityEngine
 
     /// <summary>
     /// A UI transform: its rect comes from the parent's rect, the anchors and sizeDelta; a root
-    /// canvas fills the screen. anchoredPosition is the pivot's offset from the anchors.
+    /// canvas fills the screen. The pivot is the rect's centre; anchoredPosition is its offset
+    /// from the anchors.
     /// </summary>
     public sealed class RectTransform : Transform
     {
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100f, 100f);
-        public Vector2 pivot = new Vector2(0.5f, 0.5f);
 
         internal RectTransform()
         {
@@ -222,7 +216,7 @@ namespace UnityEngine
             get
             {
                 var s = Size();
-                return new Rect(-pivot.x * s.x, -pivot.y * s.y, s.x, s.y);
+                return new Rect(-s.x / 2f, -s.y / 2f, s.x, s.y);
             }
         }
 
@@ -243,8 +237,8 @@ namespace UnityEngine
         /// <summary>Bottom left, top left, top right, bottom right, in world space.</summary>
         public void GetWorldCorners(Vector3[] fourCornersArray)
         {
-            var s = Size();
-            float x0 = -pivot.x * s.x, y0 = -pivot.y * s.y, x1 = x0 + s.x, y1 = y0 + s.y;
+            var r = rect;
+            float x0 = r.x, y0 = r.y, x1 = x0 + r.width, y1 = y0 + r.height;
             fourCornersArray[0] = TransformPoint(new Vector3(x0, y0, 0f));
             fourCornersArray[1] = TransformPoint(new Vector3(x0, y1, 0f));
             fourCornersArray[2] = TransformPoint(new Vector3(x1, y1, 0f));
@@ -269,9 +263,8 @@ namespace UnityEngine
             if (!(_parent is RectTransform p))
                 return new Vector2(0f, 0f);
             var ps = p.Size();
-            float ax = anchorMin.x + (anchorMax.x - anchorMin.x) * pivot.x;
-            float ay = anchorMin.y + (anchorMax.y - anchorMin.y) * pivot.y;
-            return new Vector2((ax - p.pivot.x) * ps.x, (ay - p.pivot.y) * ps.y);
+            float ax = (anchorMin.x + anchorMax.x) / 2f, ay = (anchorMin.y + anchorMax.y) / 2f;
+            return new Vector2((ax - 0.5f) * ps.x, (ay - 0.5f) * ps.y);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : MonoBehaviour
     {
-        public virtual Color color { get; set; } = Color.white;
+        public Color color { get; set; } = Color.white;
 
         public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
@@ -35,14 +35,14 @@ namespace UnityEngine.UI
         private string m_Text = "";
 
         // null is kept as an empty string, as in Unity.
-        public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+        public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
     }
 
     public class Selectable : MonoBehaviour
     {
         public bool interactable { get; set; } = true;
 
-        public virtual bool IsInteractable() { return interactable; }
+        public bool IsInteractable() { return interactable; }
 
         // Unity's UIBehaviour.IsActive: enabled on an object active in the hierarchy.
         protected bool IsActive() { return enabled && gameObject.activeInHierarchy; }
@@ -52,7 +52,7 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : UnityEvent { }
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 
         // The host's click: as in Unity, an inactive or non-interactable button ignores it.
         public void OnPointerClick()
@@ -83,7 +83,7 @@ namespace UnityEngine.UI
         }
 
         // Setting fires onValueChanged when the value changes. In a group, turning on switches
-        // the others off, and the last one on stays on unless the group allows switching off.
+        // the others off, and the last one on stays on.
         public bool isOn
         {
             get { return m_IsOn; }
@@ -92,7 +92,7 @@ namespace UnityEngine.UI
                 if (m_IsOn == value)
                     return;
                 m_IsOn = value;
-                if (m_Group != null && IsActive() && (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
+                if (m_Group != null && IsActive() && (m_IsOn || !m_Group.AnyTogglesOn()))
                 {
                     m_IsOn = true;
                     m_Group.NotifyToggleOn(this);
@@ -126,8 +126,6 @@ namespace UnityEngine.UI
     // Holds the active toggles that name it as their group.
     public class ToggleGroup : MonoBehaviour
     {
-        public bool allowSwitchOff;
-
         private readonly List<Toggle> m_Toggles = new List<Toggle>();
 
         public void RegisterToggle(Toggle toggle)
@@ -155,8 +153,8 @@ namespace UnityEngine.UI
 
         private string m_Text = "";
 
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; } = new SubmitEvent();
+        public OnChangeEvent onValueChanged { get; } = new OnChangeEvent();
 
         // Setting a different text fires onValueChanged, as in Unity; onEndEdit waits for the
         // edit to end.
@@ -183,16 +181,13 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public float minValue = 0f;
-        public float maxValue = 1f;
-
         private float m_Value;
 
-        // Kept within [minValue, maxValue].
-        public virtual float value
+        // Kept within Unity's default range, [0, 1].
+        public float value
         {
             get { return m_Value; }
-            set { m_Value = value < minValue ? minValue : value > maxValue ? maxValue : value; }
+            set { m_Value = Mathf.Clamp01(value); }
         }
     }
 

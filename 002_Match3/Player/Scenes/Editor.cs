@@ -14,13 +14,13 @@ public static class EditorScenes
     public static void Register()
     {
         Host.RegisterScene("startup", Startup);
-        Build.Prefab("Startup/LevelView", LevelView);
-        Build.Prefab("Startup/LevelParameter", LevelParameter);
+        Host.RegisterPrefab("Startup/LevelView", LevelView);
+        Host.RegisterPrefab("Startup/LevelParameter", LevelParameter);
         Host.RegisterScene("editor", Editor);
         Game.views["editor"] = EditorView;
-        Build.Prefab("UI/EditorItemButton", EditorItemButton);
-        Build.Prefab("LevelEditor/SpawnItem", () => SettingItem("SpawnItem", "Spawn", "Probability"));
-        Build.Prefab("LevelEditor/GemTargetItem", () => SettingItem("GemTargetItem", "Target", "Count"));
+        Host.RegisterPrefab("UI/EditorItemButton", EditorItemButton);
+        Host.RegisterPrefab("LevelEditor/SpawnItem", () => SettingItem("SpawnItem", "Spawn", "Probability"));
+        Host.RegisterPrefab("LevelEditor/GemTargetItem", () => SettingItem("GemTargetItem", "Target", "Count"));
     }
 
     /// <summary>The login panel, and the level list that LoginScreen shows after a login.</summary>
@@ -41,7 +41,7 @@ public static class EditorScenes
         panel.reloadListButton = Build.Button("Reload", select.transform, "Reload");
         panel.createLevelButton = Build.Button("CreateLevel", select.transform, "Create level");
         panel.levelsListRoot = Build.UI("Levels", select.transform, typeof(VerticalLayoutGroup)).transform;
-        panel.levelViewPrefab = Build.Load<GameObject>("Startup/LevelView");
+        panel.levelViewPrefab = Resources.Load<GameObject>("Startup/LevelView");
     }
 
     /// <summary>A level of the list: its preview and its parameter rows, added by LevelView.</summary>
@@ -49,7 +49,7 @@ public static class EditorScenes
     {
         var view = Build.Button("LevelView", null).gameObject.AddComponent<LevelView>();
         Build.UI<RawImage>("Preview", Build.UI("PreviewPivot", view.transform).transform);
-        view.levelParameterPrefab = Build.Load<GameObject>("Startup/LevelParameter");
+        view.levelParameterPrefab = Resources.Load<GameObject>("Startup/LevelParameter");
         return view.gameObject;
     }
 

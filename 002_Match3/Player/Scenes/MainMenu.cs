@@ -14,31 +14,31 @@ public static class MainMenuScene
     {
         Host.RegisterScene("main_menu", Create);
         Game.views["main_menu"] = RoomView;
-        Build.Prefab("MainMenu/Fade", () => Build.Image("Fade", null).gameObject);
-        Build.Prefab("MainMenu/MainController", MainController);
-        Build.Prefab("MainMenu/HomesPanel", HomesPanel);
-        Build.Prefab("MainMenu/Home", Home);
-        Build.Prefab("MainMenu/RoomsUI", () => Build.UI<RoomsUI>("RoomsUI", null).gameObject);
-        Build.Prefab("MainMenu/RoomsWindow", RoomsWindow);
-        Build.Prefab("MainMenu/UnlockHomeEffect", UnlockHomeEffect);
-        Build.Prefab("MainMenu/ShopContent", ShopContent);
-        Build.Prefab("MainMenu/ShopItem", ShopItem);
-        Build.Prefab("MainMenu/InventoryItem", () => Build.Button("InventoryItem", null).gameObject);
-        Build.Prefab("MainMenu/BuyInfo", BuyInfo);
-        Build.Prefab("MainMenu/LivesContent", () => Build.Image("LivesContent", null).gameObject);
-        Build.Prefab("MainMenu/AchievementsContent", AchievementsContent);
-        Build.Prefab("MainMenu/SettingsContent", SettingsContent);
-        Build.Prefab("MainMenu/GlorymeterContent", GlorymeterContent);
-        Build.Prefab("MainMenu/Laser", Laser);
-        Build.Prefab("UI/PetMessage", () => Bubble<PetMessage>("PetMessage", true));
-        Build.Prefab("UI/PetHungerMessage", () => Bubble<PetHungerMessage>("PetHungerMessage", false));
-        Build.Prefab("Furniture/Chair", () => Furniture("Chair", new Vector3(0.8f, 1f, 0f)));
-        Build.Prefab("Furniture/Lamp", () => Furniture("Lamp", new Vector3(0.5f, 1.6f, 0f)));
-        Build.Prefab("Furniture/Table", () => Furniture("Table", new Vector3(1.2f, 0.8f, 0f)));
-        Build.Prefab("Furniture/Sofa", () => Furniture("Sofa", new Vector3(2f, 1f, 0f)));
-        Build.Prefab("Pets/Cat", () => Pet("Cat"));
-        Build.Prefab("Rooms/Room2000", () => RoomPrefab("Room2000"));
-        Build.Prefab("Rooms/Room2001", () => RoomPrefab("Room2001"));
+        Host.RegisterPrefab("MainMenu/Fade", () => Build.Image("Fade", null).gameObject);
+        Host.RegisterPrefab("MainMenu/MainController", MainController);
+        Host.RegisterPrefab("MainMenu/HomesPanel", HomesPanel);
+        Host.RegisterPrefab("MainMenu/Home", Home);
+        Host.RegisterPrefab("MainMenu/RoomsUI", () => Build.UI<RoomsUI>("RoomsUI", null).gameObject);
+        Host.RegisterPrefab("MainMenu/RoomsWindow", RoomsWindow);
+        Host.RegisterPrefab("MainMenu/UnlockHomeEffect", UnlockHomeEffect);
+        Host.RegisterPrefab("MainMenu/ShopContent", ShopContent);
+        Host.RegisterPrefab("MainMenu/ShopItem", ShopItem);
+        Host.RegisterPrefab("MainMenu/InventoryItem", () => Build.Button("InventoryItem", null).gameObject);
+        Host.RegisterPrefab("MainMenu/BuyInfo", BuyInfo);
+        Host.RegisterPrefab("MainMenu/LivesContent", () => Build.Image("LivesContent", null).gameObject);
+        Host.RegisterPrefab("MainMenu/AchievementsContent", AchievementsContent);
+        Host.RegisterPrefab("MainMenu/SettingsContent", SettingsContent);
+        Host.RegisterPrefab("MainMenu/GlorymeterContent", GlorymeterContent);
+        Host.RegisterPrefab("MainMenu/Laser", Laser);
+        Host.RegisterPrefab("UI/PetMessage", () => Bubble<PetMessage>("PetMessage", true));
+        Host.RegisterPrefab("UI/PetHungerMessage", () => Bubble<PetHungerMessage>("PetHungerMessage", false));
+        Host.RegisterPrefab("Furniture/Chair", () => Furniture("Chair", new Vector3(0.8f, 1f, 0f)));
+        Host.RegisterPrefab("Furniture/Lamp", () => Furniture("Lamp", new Vector3(0.5f, 1.6f, 0f)));
+        Host.RegisterPrefab("Furniture/Table", () => Furniture("Table", new Vector3(1.2f, 0.8f, 0f)));
+        Host.RegisterPrefab("Furniture/Sofa", () => Furniture("Sofa", new Vector3(2f, 1f, 0f)));
+        Host.RegisterPrefab("Pets/Cat", () => Pet("Cat"));
+        Host.RegisterPrefab("Rooms/Room2000", () => RoomPrefab("Room2000"));
+        Host.RegisterPrefab("Rooms/Room2001", () => RoomPrefab("Room2001"));
     }
 
     static void Create()
@@ -76,7 +76,7 @@ public static class MainMenuScene
         menu.shopButton = Build.Button("ShopButton", t);
         menu.roomsButton = Build.Button("RoomsButton", t);
         // The button's On Click list in the scene opens the homes list (RoomsManager.Show).
-        var rooms = Build.Load<RoomsManager>("MainMenu/MainController");
+        var rooms = Resources.Load<RoomsManager>("MainMenu/MainController");
         menu.roomsButton.onClick.AddListener(rooms.Show);
         menu.inventoryButton = Build.Button("InventoryButton", t);
         menu.achievementsButton = Build.Button("AchievementsButton", t);
@@ -88,15 +88,15 @@ public static class MainMenuScene
         menu.laserToggle = Build.Toggle("LaserToggle", t, false);
         menu.laserToggle.gameObject.AddComponent<CanvasGroup>();
 
-        menu.fade = Build.Load<GameObject>("MainMenu/Fade");
-        menu.controller = Build.Load<MainController>("MainMenu/MainController");
-        menu.shopContent = Build.Load<GameObject>("MainMenu/ShopContent");
-        menu.roomsWindow = Build.Load<GameObject>("MainMenu/RoomsWindow");
-        menu.lifesContent = Build.Load<GameObject>("MainMenu/LivesContent");
-        menu.achievementsContent = Build.Load<GameObject>("MainMenu/AchievementsContent");
-        menu.settingsContent = Build.Load<GameObject>("MainMenu/SettingsContent");
-        menu.glorymeterContent = Build.Load<GameObject>("MainMenu/GlorymeterContent");
-        menu.laserPrefab = Build.Load<GameObject>("MainMenu/Laser");
+        menu.fade = Resources.Load<GameObject>("MainMenu/Fade");
+        menu.controller = Resources.Load<MainController>("MainMenu/MainController");
+        menu.shopContent = Resources.Load<GameObject>("MainMenu/ShopContent");
+        menu.roomsWindow = Resources.Load<GameObject>("MainMenu/RoomsWindow");
+        menu.lifesContent = Resources.Load<GameObject>("MainMenu/LivesContent");
+        menu.achievementsContent = Resources.Load<GameObject>("MainMenu/AchievementsContent");
+        menu.settingsContent = Resources.Load<GameObject>("MainMenu/SettingsContent");
+        menu.glorymeterContent = Resources.Load<GameObject>("MainMenu/GlorymeterContent");
+        menu.laserPrefab = Resources.Load<GameObject>("MainMenu/Laser");
         return menu;
     }
 
@@ -147,7 +147,7 @@ public static class MainMenuScene
         foreach (RoomItem item in RoomItemManager.instance.GetComponentsInChildren<RoomItem>())
         {
             Vector3 p = item.transform.position;
-            string entry = Shown(item.name) + string.Format(System.Globalization.CultureInfo.InvariantCulture, " ({0:0.0}, {1:0.0})", p.x, p.z);
+            string entry = Game.Shown(item.gameObject) + string.Format(System.Globalization.CultureInfo.InvariantCulture, " ({0:0.0}, {1:0.0})", p.x, p.z);
             PetAnimator pet = item.GetCom<PetAnimator>();
             if (pet)
             {
@@ -156,11 +156,6 @@ public static class MainMenuScene
             entries.Add(entry);
         }
         return "Room " + GameData.instance.currentRoomId + ": " + (entries.Count > 0 ? string.Join("; ", entries) : "empty") + "\n";
-    }
-
-    static string Shown(string name)
-    {
-        return name.Replace("(Clone)", "");
     }
 
     static PetMonologues.Events Monologue(string name, params string[] messages)
@@ -176,12 +171,12 @@ public static class MainMenuScene
     {
         var root = Build.Object("MainController", null);
         var rooms = root.AddComponent<RoomsManager>();
-        rooms.roomsUI = Build.Load<RoomsUI>("MainMenu/RoomsUI");
-        rooms.roomUIPrefab = Build.Load<RoomItemUI>("MainMenu/Home");
-        rooms.unlockHomeEffect = Build.Load<GameObject>("MainMenu/UnlockHomeEffect");
+        rooms.roomsUI = Resources.Load<RoomsUI>("MainMenu/RoomsUI");
+        rooms.roomUIPrefab = Resources.Load<RoomItemUI>("MainMenu/Home");
+        rooms.unlockHomeEffect = Resources.Load<GameObject>("MainMenu/UnlockHomeEffect");
         var controller = root.AddComponent<MainController>();
         controller.rooms = rooms;
-        controller.homesPanel = Build.Load<HomesPanel>("MainMenu/HomesPanel");
+        controller.homesPanel = Resources.Load<HomesPanel>("MainMenu/HomesPanel");
         return root;
     }
 
@@ -235,9 +230,9 @@ public static class MainMenuScene
         shop.scrollRect = Build.UI<ScrollRect>("Scroll", root.transform);
         shop.itemsContainer = Build.UI("Items", shop.scrollRect.transform, typeof(GridLayoutGroup)).transform;
         inventory.container = Build.UI("Inventory", shop.scrollRect.transform, typeof(GridLayoutGroup)).transform;
-        inventory.itemPrefab = Build.Load<GameObject>("MainMenu/InventoryItem");
+        inventory.itemPrefab = Resources.Load<GameObject>("MainMenu/InventoryItem");
         shop.empty = Build.Text("Empty", root.transform, "Empty").gameObject;
-        shop.shopItem = Build.Load<GameObject>("MainMenu/ShopItem");
+        shop.shopItem = Resources.Load<GameObject>("MainMenu/ShopItem");
         return root;
     }
 
@@ -253,7 +248,7 @@ public static class MainMenuScene
     {
         var button = Build.Button("ShopItem", null);
         var item = button.gameObject.AddComponent<ShopItemController>();
-        item.buyInfoContent = Build.Load<GameObject>("MainMenu/BuyInfo");
+        item.buyInfoContent = Resources.Load<GameObject>("MainMenu/BuyInfo");
         item.icon = Build.Image("Icon", button.transform);
         item.open = Build.UI<CanvasGroup>("Open", button.transform);
         item.costIcon = Build.Image("CostIcon", item.open.transform);

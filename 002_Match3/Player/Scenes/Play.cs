@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,38 +19,28 @@ public static class PlayScene
     {
         Host.RegisterScene("play", Create);
         Game.views["play"] = BoardView;
-        // A fresh start of the game: nothing handed to a level yet, no tutorial known to be done.
-        Level.levelDataToLoad = null;
-        Level.levelInfo = null;
-        Level.levelName = null;
-        Level.sceneNameToReturn = "main_menu";
-        Level.stats = null;
-        Level.attempts.Clear();
-        typeof(LevelTutorialController).GetField("allTutorialsCompleted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        TutorialControllerBase.Active = false;
-
-        Build.Prefab("Level/Cell", () => Cell("Cell"));
-        Build.Prefab("Level/Cell2", () => Cell("Cell2"));
-        Build.Prefab("Level/Border", () => Build.Object("Border", null, typeof(SpriteRenderer)));
-        Build.Prefab("Level/SpawnerMarker", () => Build.Object("SpawnerMarker", null, typeof(SpriteRenderer)));
-        Build.Prefab("Level/PortalMarker", () => Build.Object("PortalMarker", null, typeof(SpriteRenderer)));
-        Build.Prefab("Level/Plates1", () => Build.Object("Plates1", null, typeof(SpriteRenderer), typeof(LevelPlate)));
-        Build.Prefab("Level/Plates2", () => Build.Object("Plates2", null, typeof(SpriteRenderer), typeof(LevelPlate)));
-        Build.Prefab("Level/Box", () => Build.Object("Box", null, typeof(SpriteRenderer), typeof(CellLocker)));
-        Build.Prefab("Level/Ice", () => Build.Object("Ice", null, typeof(SpriteRenderer), typeof(CellLocker)));
-        Build.Prefab("Level/Chain", () => Build.Object("Chain", null, typeof(SpriteRenderer), typeof(LevelObjectLocker)));
+        Host.RegisterPrefab("Level/Cell", () => Cell("Cell"));
+        Host.RegisterPrefab("Level/Cell2", () => Cell("Cell2"));
+        Host.RegisterPrefab("Level/Border", () => Build.Object("Border", null, typeof(SpriteRenderer)));
+        Host.RegisterPrefab("Level/SpawnerMarker", () => Build.Object("SpawnerMarker", null, typeof(SpriteRenderer)));
+        Host.RegisterPrefab("Level/PortalMarker", () => Build.Object("PortalMarker", null, typeof(SpriteRenderer)));
+        Host.RegisterPrefab("Level/Plates1", () => Build.Object("Plates1", null, typeof(SpriteRenderer), typeof(LevelPlate)));
+        Host.RegisterPrefab("Level/Plates2", () => Build.Object("Plates2", null, typeof(SpriteRenderer), typeof(LevelPlate)));
+        Host.RegisterPrefab("Level/Box", () => Build.Object("Box", null, typeof(SpriteRenderer), typeof(CellLocker)));
+        Host.RegisterPrefab("Level/Ice", () => Build.Object("Ice", null, typeof(SpriteRenderer), typeof(CellLocker)));
+        Host.RegisterPrefab("Level/Chain", () => Build.Object("Chain", null, typeof(SpriteRenderer), typeof(LevelObjectLocker)));
         for (int i = 0; i < objectNames.Length; i++)
         {
             int id = i;
-            Build.Prefab("LevelObjects/" + objectNames[id], () => LevelObjectPrefab(id));
+            Host.RegisterPrefab("LevelObjects/" + objectNames[id], () => LevelObjectPrefab(id));
         }
-        Build.Prefab("LevelObjects/Helpers/FanText", () => Build.UI("FanText", null, typeof(Text), typeof(CanvasGroup)));
-        Build.Prefab("Effects/AddSuperBonusFlyEffect", () => Fly("AddSuperBonusFlyEffect"));
-        Build.Prefab("Effects/SuperBonusFlyEffect", () => Fly("SuperBonusFlyEffect"));
-        Build.Prefab("Effects/TargetFlyEffect", () => Fly("TargetFlyEffect"));
-        Build.Prefab("UI/LevelTargetItem", TargetItem);
-        Build.Prefab("UI/BuyBonusDialog", BuyBonusDialog);
-        Build.Prefab("UI/TutorialCharacter", TutorialCharacter);
+        Host.RegisterPrefab("LevelObjects/Helpers/FanText", () => Build.UI("FanText", null, typeof(Text), typeof(CanvasGroup)));
+        Host.RegisterPrefab("Effects/AddSuperBonusFlyEffect", () => Fly("AddSuperBonusFlyEffect"));
+        Host.RegisterPrefab("Effects/SuperBonusFlyEffect", () => Fly("SuperBonusFlyEffect"));
+        Host.RegisterPrefab("Effects/TargetFlyEffect", () => Fly("TargetFlyEffect"));
+        Host.RegisterPrefab("UI/LevelTargetItem", TargetItem);
+        Host.RegisterPrefab("UI/BuyBonusDialog", BuyBonusDialog);
+        Host.RegisterPrefab("UI/TutorialCharacter", TutorialCharacter);
     }
 
     /// <summary>
@@ -71,16 +60,16 @@ public static class PlayScene
         var level = Build.Object("Level", null, typeof(AudioSource)).AddComponent<Level>();
         level.isEditorMode = editorMode;
         level.levelCamera = camera;
-        level.cellPrefab = Build.Load<GameObject>("Level/Cell");
-        level.cell2Prefab = Build.Load<GameObject>("Level/Cell2");
-        level.borderPrefab = Build.Load<GameObject>("Level/Border");
-        level.spawnerMarker = Build.Load<GameObject>("Level/SpawnerMarker");
-        level.portalMarker = Build.Load<GameObject>("Level/PortalMarker");
-        level.levelObjects = objectNames.Select(n => Build.Load<LevelObject>("LevelObjects/" + n)).ToArray();
-        level.cellPlatesPrefabs = new[] { Build.Load<GameObject>("Level/Plates1"), Build.Load<GameObject>("Level/Plates2") };
-        level.cellLockers = new[] { Build.Load<GameObject>("Level/Box") };
-        level.secondCellLockers = new[] { Build.Load<GameObject>("Level/Ice") };
-        level.levelObjectsLockers = new[] { Build.Load<GameObject>("Level/Chain") };
+        level.cellPrefab = Resources.Load<GameObject>("Level/Cell");
+        level.cell2Prefab = Resources.Load<GameObject>("Level/Cell2");
+        level.borderPrefab = Resources.Load<GameObject>("Level/Border");
+        level.spawnerMarker = Resources.Load<GameObject>("Level/SpawnerMarker");
+        level.portalMarker = Resources.Load<GameObject>("Level/PortalMarker");
+        level.levelObjects = objectNames.Select(n => Resources.Load<LevelObject>("LevelObjects/" + n)).ToArray();
+        level.cellPlatesPrefabs = new[] { Resources.Load<GameObject>("Level/Plates1"), Resources.Load<GameObject>("Level/Plates2") };
+        level.cellLockers = new[] { Resources.Load<GameObject>("Level/Box") };
+        level.secondCellLockers = new[] { Resources.Load<GameObject>("Level/Ice") };
+        level.levelObjectsLockers = new[] { Resources.Load<GameObject>("Level/Chain") };
         level.audioSource = level.GetComponent<AudioSource>();
         level.levelAudios.change = Resources.Load<AudioClip>("Sounds/Change");
         level.levelAudios.bounce = Resources.Load<AudioClip>("Sounds/Bounce");
@@ -129,7 +118,7 @@ public static class PlayScene
     static void Tutorials(Transform ui, Transform platesTarget)
     {
         var tutorial = Build.Object("Tutorial", null).AddComponent<LevelTutorialController>();
-        Build.Set(tutorial, "tutorialCharacterPrefab", Build.Load<Transform>("UI/TutorialCharacter"));
+        Build.Set(tutorial, "tutorialCharacterPrefab", Resources.Load<Transform>("UI/TutorialCharacter"));
         Build.Set(tutorial, "uiCanvas", ui.GetComponent<Canvas>());
         Build.Set(tutorial, "fade", Build.Image("Fade", ui).gameObject);
         Image arrow = Build.Image("Arrow", ui);
@@ -179,10 +168,10 @@ public static class PlayScene
         Place(go, x, 800f);
         go.GetComponent<Animator>().AddClip("LevelTargetCounterText", 0.3f);
         T target = go.AddComponent<T>();
-        target.targetScreenItemPrefab = Build.Load<GameObject>("UI/LevelTargetItem");
+        target.targetScreenItemPrefab = Resources.Load<GameObject>("UI/LevelTargetItem");
         // Each goal class declares its own counter and effect.
         Build.Set(target, "counterText", Build.Text("Counter", go.transform));
-        Build.Set(target, "counterEffect", Build.Load<GameObject>("Effects/TargetFlyEffect"));
+        Build.Set(target, "counterEffect", Resources.Load<GameObject>("Effects/TargetFlyEffect"));
         return target;
     }
 
@@ -256,7 +245,6 @@ public static class PlayScene
         animator.AddClip("appear_resort_right", 0.3f, Event(0.3f, "Appeared"));
         animator.AddClip("hidden", 0.1f);
         animator.AddClip("go_to_portal", 0.25f);
-        animator.AddClip("can_be_matched", 1f);
         T piece = go.AddComponent<T>();
         piece.id = id;
         piece.matchId = matchId;

@@ -63,7 +63,6 @@ namespace Match3
         public float gemFallingAcceleration = 30;
         public float maxFallSpeed = 15;
         public float gemBouceSpeedReduction = 0.3f;
-        public float hintDelay = 5;
         public float superBonusMax = 1;
         public GameObject superBonusProgress;
         public LevelAudios levelAudios = new LevelAudios();
@@ -111,7 +110,6 @@ namespace Match3
         float _mouseX;
         float _mouseY;
         LevelCell _dragCell;
-        bool _started;
         int _steps;
         float _playTime;
         int _fansLeft;
@@ -174,30 +172,14 @@ namespace Match3
             stats.levelInfo = levelInfo;
             stats.is_by_time = levelData.isByTime;
             stats.seconds_or_steps_total = levelData.stepsOrSeconds;
-            if (levelNameText)
-            {
-                levelNameText.text = levelName;
-            }
-            if (superBonusProgress)
-            {
-                _superBonusSlider = superBonusProgress.GetComponentInChildren<Slider>();
-            }
+            levelNameText.text = levelName;
+            _superBonusSlider = superBonusProgress.GetComponentInChildren<Slider>();
             InitTargets();
             _fansLeft = levelData.fansStartSteps;
             SetFanSteps();
-            if (resultButton)
-            {
-                resultButton.onClick.AddListener(() => SceneManager.LoadScene(sceneNameToReturn));
-            }
-            if (startButton)
-            {
-                startWindow.SetActive(true);
-                startButton.onClick.AddListener(StartPlay);
-            }
-            else
-            {
-                StartPlay();
-            }
+            resultButton.onClick.AddListener(() => SceneManager.LoadScene(sceneNameToReturn));
+            startWindow.SetActive(true);
+            startButton.onClick.AddListener(StartPlay);
         }
 
         /// <summary>
@@ -208,7 +190,6 @@ namespace Match3
         {
             foreach (LevelTarget t in levelTargets)
             {
-                t.gameObject.SetActive(false);
                 if (!t.IsCurrentLevelTarget(this))
                 {
                     continue;
@@ -241,15 +222,10 @@ namespace Match3
         /// </summary>
         void StartPlay()
         {
-            if (_started)
-            {
-                return;
-            }
-            _started = true;
             // Read before the start window, which may hold the buttons, is hidden.
             foreach (LevelBonusButton b in FindObjectsOfType<LevelBonusButton>())
             {
-                if (!b._used || b.bonusID == LevelBonusType.Hammer || GameData.instance.GetBonusCount(b.bonusID) <= 0)
+                if (!b._used || b.bonusID == LevelBonusType.Hammer)
                 {
                     continue;
                 }
@@ -268,13 +244,8 @@ namespace Match3
                 {
                     PlaceBonus(dynamiteId, 2);
                 }
-                b._used = false;
-                b.UpdateView();
             }
-            if (startWindow)
-            {
-                startWindow.SetActive(false);
-            }
+            startWindow.SetActive(false);
             SetState(LevelState.GamePlay);
             SimpleEvents.Raise("OnLevelStatePlay");
         }
@@ -294,13 +265,12 @@ namespace Match3
         void Update()
         {
             UpdateLevelCellCast(Input.mousePosition);
-            if (isEditorMode || levelData == null)
+            if (isEditorMode)
             {
                 return;
             }
             deltaTime = Time.deltaTime;
             time = Time.time;
-            idleTime += deltaTime;
             if (_state == LevelState.GamePlay && !levelCompleted)
             {
                 _playTime += deltaTime;
@@ -339,16 +309,10 @@ namespace Match3
             }
             UpdateInput();
             UpdateLowestFood();
-            UpdateHint();
+            Reshuffle();
             CheckEnd();
-            if (_superBonusSlider)
-            {
-                _superBonusSlider.value = superBonusValue / superBonusMax;
-            }
-            if (stepsOrSecondsText)
-            {
-                stepsOrSecondsText.text = Mathf.Max(0, StepsOrSecondsLeft).ToString();
-            }
+            _superBonusSlider.value = superBonusValue / superBonusMax;
+            stepsOrSecondsText.text = Mathf.Max(0, StepsOrSecondsLeft).ToString();
         }
 
         public void SetState(LevelState state)
@@ -439,10 +403,6 @@ namespace Match3
         /// </summary>
         public void CreateBorders()
         {
-            if (!borderPrefab)
-            {
-                return;
-            }
             for (int j = 0; j < height; j++)
             {
                 for (int i = 0; i < width; i++)
@@ -559,7 +519,6 @@ namespace Match3
             {
                 return;
             }
-            idleTime = 0;
             currentLevelActions.Add(ChangeItemLevelAction.CreateChangeWithAction(from, to));
             SimpleEvents.Raise("OnChangeAction", null);
         }
@@ -582,7 +541,6 @@ namespace Match3
             }
             else if (c.Clickable && c.OnClick())
             {
-                idleTime = 0;
                 AddStep();
             }
         }
@@ -782,14 +740,13 @@ namespace Match3
         /// Looks for a swap that makes a line, or a bonus to use. The pieces are swapped in place
         /// for the test and put back.
         /// </summary>
-        bool FindMove(out LevelCell a, out LevelCell b)
+        bool HasMove()
         {
             for (int j = 0; j < height; j++)
             {
                 for (int i = 0; i < width; i++)
                 {
-                    a = cells[i, j];
-                    b = null;
+                    LevelCell a = cells[i, j];
                     if (!CanSwap(a))
                     {
                         continue;
@@ -800,7 +757,7 @@ namespace Match3
                     }
                     for (int k = 0; k < 2; k++)
                     {
-                        b = IsValidCoords(i + 1 - k, j + k) ? cells[i + 1 - k, j + k] : null;
+                        LevelCell b = IsValidCoords(i + 1 - k, j + k) ? cells[i + 1 - k, j + k] : null;
                         if (!CanSwap(b))
                         {
                             continue;
@@ -818,46 +775,31 @@ namespace Match3
                     }
                 }
             }
-            a = b = null;
             return false;
         }
 
         /// <summary>
-        /// On a still board with no move left the free gems are dealt again; after hintDelay
-        /// seconds without a swap a possible move is shown.
+        /// On a still board with no move left the free gems are dealt again.
         /// </summary>
-        void UpdateHint()
+        void Reshuffle()
         {
-            if (!_started || levelCompleted || IsAnyAction || _state != LevelState.GamePlay)
+            if (levelCompleted || IsAnyAction || _state != LevelState.GamePlay || HasMove())
             {
                 return;
             }
-            LevelCell a, b;
-            if (!FindMove(out a, out b))
+            List<LevelCell> gems = new List<LevelCell>();
+            foreach (LevelCell c in cells)
             {
-                List<LevelCell> gems = new List<LevelCell>();
-                foreach (LevelCell c in cells)
+                if (CanSwap(c) && c.levelObject is Gem)
                 {
-                    if (CanSwap(c) && c.levelObject is Gem)
-                    {
-                        gems.Add(c);
-                        c.CreateLevelObject(levelObjects[GetNextRandomGemId()].gameObject, false);
-                    }
-                }
-                RerollLines(gems, false);
-                foreach (LevelCell c in gems)
-                {
-                    c.levelObject.SetState(LevelObject.LevelObjectState.SpawningResorting);
+                    gems.Add(c);
+                    c.CreateLevelObject(levelObjects[GetNextRandomGemId()].gameObject, false);
                 }
             }
-            else if (idleTime > hintDelay)
+            RerollLines(gems, false);
+            foreach (LevelCell c in gems)
             {
-                idleTime = 0;
-                a.levelObject.PlayAnimation("can_be_matched");
-                if (b)
-                {
-                    b.levelObject.PlayAnimation("can_be_matched");
-                }
+                c.levelObject.SetState(LevelObject.LevelObjectState.SpawningResorting);
             }
         }
 
@@ -879,7 +821,7 @@ namespace Match3
         /// </summary>
         void CheckEnd()
         {
-            if (!_started || levelCompleted || IsAnyAction || inputLockers.Count > 0 || (_steps == 0 && StepsOrSecondsLeft > 0) || _currentLevelTargets.Any(t => t.HasActions))
+            if (_state == LevelState.None || levelCompleted || IsAnyAction || inputLockers.Count > 0 || (_steps == 0 && StepsOrSecondsLeft > 0) || _currentLevelTargets.Any(t => t.HasActions))
             {
                 return;
             }
@@ -935,7 +877,7 @@ namespace Match3
 
         public void PlaySound(AudioClip clip, float volume = 1)
         {
-            if (clip && audioSource)
+            if (clip)
             {
                 audioSource.PlayOneShot(clip, volume);
             }

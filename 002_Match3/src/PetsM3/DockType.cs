@@ -1,12 +1,9 @@
 namespace PetsM3
 {
     /// <summary>
-    /// Where an item stands: on the floor, on a wall or on top of another item.
+    /// Where an item stands (ItemData.dockType, DockBehaviour.dockType); no code reads a value.
     /// </summary>
     public enum DockType
     {
-        Floor,
-        Wall,
-        Table
     }
 }

@@ -1,11 +1,9 @@
 namespace PetsM3.Core
 {
     /// <summary>
-    /// Silver is GameData.silverMoney, gold the crystals (GameData.goldMoney).
+    /// The currency of Item.cost; no code reads a value (GameData charges every item in silver).
     /// </summary>
     public enum Currency
     {
-        Silver,
-        Gold
     }
 }
