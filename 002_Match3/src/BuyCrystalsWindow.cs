@@ -19,10 +19,12 @@ public class BuyCrystalsWindow : WindowBase
             }
         }
 
-        // Stays hidden until an ad is ready. The coroutine that would show it is never started
-        // here.
+        // Stays hidden until an ad is ready.
         if (getCrystalsFree)
+        {
             getCrystalsFree.SetActive(false);
+            StartCoroutine(EnableAdsButton());
+        }
     }
 
     IEnumerator EnableAdsButton()
@@ -64,7 +66,7 @@ public class BuyCrystalsWindow : WindowBase
         // nothing.
         if (result == ShowResult.Finished)
         {
-            GameData.instance.IncrementCounter("CRYSTALS", 5);
+            GameData.instance.AddCrystals(5);
         }
     }
 }

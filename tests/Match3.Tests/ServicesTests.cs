@@ -77,6 +77,10 @@ public class ServicesTests
         Assert.Contains("Count: +5", screen);
         Assert.DoesNotContain("GetFreeCrystalsButton", screen);
         Assert.Equal(1, GameData.instance.shownRewardedAdsCount);
+
+        // The crystals dialog offers an ad once one is ready; watched to the end, it gives 5 more.
+        screen = Player.Do("click PlusCrystalsButton", "click WatchAd", "wait 1", "show");
+        Assert.Contains("Crystals: 10", screen);
     }
 
     [Fact]
