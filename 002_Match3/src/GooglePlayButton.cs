@@ -30,6 +30,7 @@ public class GooglePlayButton : MonoBehaviour
         // Connect is only called when no connection attempt is running and none is made.
         if (waitingResponse == false && GooglePlayConnection.State != GPConnectionState.STATE_CONNECTING && GooglePlayConnection.State != GPConnectionState.STATE_CONNECTED)
         {
+            waitingResponse = true;
             SA.Common.Pattern.Singleton<GooglePlusAPI>.Instance.ClearDefaultAccount();
             SA.Common.Pattern.Singleton<GooglePlayConnection>.Instance.Connect();
         }
@@ -41,8 +42,7 @@ public class GooglePlayButton : MonoBehaviour
         if (result.IsSuccess)
         {
             button.interactable = false;
-            // waitingResponse is never set to true here, so this success callback runs only if
-            // other code sets it.
+            // Only a sign-in this button started loads the player's save.
             if (waitingResponse)
             {
                 GameData.instance.OnUserAuthenticatedSuccessfully();
