@@ -881,14 +881,6 @@ public class GameData : MonoBehaviour
 
         currentLevel = data.ContainsKey(LevelIndexKey) ? data.GetInt32(LevelIndexKey) : 0;
 
-        // Older saves have no level key, so the level is taken from the legacy PlayerPrefs value
-        // and the counter is kept in step with it.
-        if (!data.ContainsKey(LevelIndexKey) && PlayerPrefs.HasKey(COUNTER_LEVEL))
-        {
-            currentLevel = PlayerPrefs.GetInt(COUNTER_LEVEL);
-            counters[COUNTER_LEVEL] = currentLevel;
-        }
-
         if (data.ContainsKey(ApartmentsKey))
         {
             var l = (List<object>)data[ApartmentsKey];
@@ -932,6 +924,13 @@ public class GameData : MonoBehaviour
         else
         {
             counters = new Dictionary<string, object>();
+        }
+        // Older saves have no level key, so the level is taken from the legacy PlayerPrefs value
+        // and the counter is kept in step with it.
+        if (!data.ContainsKey(LevelIndexKey) && PlayerPrefs.HasKey(COUNTER_LEVEL))
+        {
+            currentLevel = PlayerPrefs.GetInt(COUNTER_LEVEL);
+            counters[COUNTER_LEVEL] = currentLevel;
         }
         if (data.ContainsKey(AchievementsKey))
         {
@@ -1193,9 +1192,8 @@ public class GameData : MonoBehaviour
     }
     public void UpdateFeedingTime()
     {
-        // Range with two ints excludes the upper bound, so with 1 and 2 this always gives exactly
-        // 1 minute.
-        nextFeedingTime = DateTime.UtcNow.AddMinutes(UnityEngine.Random.Range(MinFeedingInterval, MaxFeedingInterval));
+        // A float range, so the next feeding falls anywhere from 1 to 2 minutes away.
+        nextFeedingTime = DateTime.UtcNow.AddMinutes(UnityEngine.Random.Range((float)MinFeedingInterval, MaxFeedingInterval));
     }
 
     public void DecrementLife()
@@ -1377,7 +1375,7 @@ public class GameData : MonoBehaviour
         {
             // Bonus grows linearly from 44% to 100% of 300 over levels 0..19 and is rounded down
             // to a multiple of 5. Example: level 10 gives Lerp 0.72, 0.72 * 300 = 216, 216 / 5 * 5
-            // = 215. Level 0 gives 132 and level 19 gives 290.
+            // = 215. Level 0 gives 130 and level 19 gives 290.
             bonus = (int)(Mathf.Lerp(0.44f, 1f, level / 20f) * maxBonus) / 5 * 5;
         }
         else

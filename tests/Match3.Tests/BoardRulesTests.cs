@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Match3;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -96,15 +97,17 @@ public class BoardRulesTests
         Assert.Contains(seen, s => (s.x, s.y) == (6, 2) && s.t == seen.Min(a => a.t));
         Assert.Equal(1, Level.stats.super_bonuses_exploded);
 
-        // Two swapped together hit every free piece on the board at once.
+        // Two swapped together hit every free piece on the board at once, themselves too, for one move.
         LevelPlay.Settle();
         LevelPlay.Lay(3, six);
         LevelPlay.Put(5, 2, 'S');
         LevelPlay.Put(6, 2, 'S');
         seen.Clear();
-        Player.Do("drag 5 2 6 2", "wait 1");
-        var all = L.cells.Cast<LevelCell>().Where(c => c && (c.x < 5 || c.x > 6 || c.y != 2)).Select(c => c.x + "," + c.y);
+        string shown = Player.Do("drag 5 2 6 2", "wait 1", "show");
+        var all = L.cells.Cast<LevelCell>().Where(c => c).Select(c => c.x + "," + c.y);
         Assert.Equal(string.Join(" ", all.OrderBy(s => s)), LevelPlay.Blast(seen));
+        Assert.Equal(1, Level.stats.super_bonuses_double_exploded);
+        Assert.Contains("Level 6: 18 moves left", shown);
     }
 
     [Fact]
@@ -124,10 +127,14 @@ public class BoardRulesTests
         Assert.Equal('#', LevelPlay.Rows(Player.Do("click HammerButton", "tap 5 2", "show"))[2][5]);
         Assert.Equal('3', LevelPlay.Rows(Player.Do("click HammerButton", "tap 5 2", "show"))[2][5]);
         Assert.Empty(seen);
-        // Now a blast next to it takes the piece.
+        // Now a blast next to it takes the piece; the ice beside it breaks after its distance's delay.
         LevelPlay.Put(5, 1, 'B');
+        CellLocker ice = L.cells[4, 2].secondLocker;
+        float iceGone = 0;
+        LevelPlay.Each(() => iceGone = iceGone == 0 && !ice ? Time.time : iceGone);
         Player.Do("tap 5 1");
         Assert.Equal(Cells((4, 0), (4, 1), (5, 0), (5, 1), (5, 2), (6, 0), (6, 1)), LevelPlay.Blast(seen));
+        Assert.InRange(iceGone - seen.Min(s => s.t), 0.14f, 0.2f);
     }
 
     [Fact]
@@ -212,6 +219,9 @@ public class BoardRulesTests
         shown = Game.Show();
         Assert.Contains("Targets: gifts 3 / 3, food 2 / 2", shown);
         Assert.Contains(", won", shown);
+        // The food goal comes from the level's targets, not from its gift boxes.
+        L.levelData.levelTargets.Clear();
+        Assert.False(L._currentLevelTargets.OfType<LevelTargetFood>().Single().IsCurrentLevelTarget(L));
     }
 
     [Fact]

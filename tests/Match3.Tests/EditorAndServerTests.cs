@@ -130,11 +130,20 @@ public class EditorAndServerTests
         // Play: the edited level with its one move; a swap of three 1s loses it, the result goes
         // to the server and the editor opens again.
         shown = Player.Do("click Play", "wait 0.5", "show");
-        Assert.Contains("1 moves left", shown);
+        Assert.Contains("Level 1: 1 moves left", shown);
         Assert.Contains(" 0           B  1  2  3  4  1", shown);
         shown = Player.Do("click StartButton", "wait 0.5", "drag 6 3 6 4", "wait 3", "show");
         Assert.Contains("Level failed", shown);
         Assert.Contains("scene: editor", Player.Do("click ContinueButton", "wait 0.5", "show"));
+
+        // A level of the game's files opened in another mode: its settings, and Play names it
+        // from 1 as the editor does.
+        Player.Do("click CellsMode", "type OpenIndex 2", "click Open", "click PropertiesMode");
+        Assert.Contains("<Target#2: on>\n  {Count#2: 15}", Player.Do("click GemsTab", "show"));
+        shown = Player.Do("type OpenIndex 0", "click Open", "type StepsOrSeconds 1", "click Play", "wait 0.5", "show");
+        Assert.Contains("Level 1: 1 moves left", shown);
+        Player.Do("click StartButton", "wait 0.5", "drag 6 3 6 4", "wait 3", "click ContinueButton", "wait 0.5");
+        Assert.StartsWith("Editing level 1: 1 moves", Level());
         Assert.Equal(new[] { "0", "Editor", "Editor", "2", "1" }, Listed(Login("editor-code", folder), 2));
     }
 
@@ -160,7 +169,7 @@ public class EditorAndServerTests
         Login("editor-code");
         Edit(2);
         Player.Do("click ObjectsMode", "click EditorItemButton#13", "tap 3 0", "click PropertiesMode");
-        string level = Level("click Target#2", "type Count#2 15", "click Spawn#5", "type Probability#5 30");
+        string level = Level("click GemsTab", "click Target#2", "type Count#2 15", "click SpawningTab", "click Spawn#5", "type Probability#5 30");
         Assert.Contains("Targets: Gems 1 x10, Gems 2 x15\n", level);
         Assert.Contains("Spawning: 1 100%, 2 100%, 3 100%, 4 100%, 5 30%\n", level);
 

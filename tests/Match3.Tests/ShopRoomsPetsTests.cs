@@ -92,10 +92,13 @@ public class ShopRoomsPetsTests
 
         // The feeding time comes: on the player's return the pet asks for food and eats.
         GameData.instance.nextFeedingTime = DateTime.UtcNow.AddSeconds(-1);
+        UnityEngine.Random.InitState(3);
         screen = Player.Do("pause", "resume", "wait 1.5", "show");
         Assert.Contains("(bubble) PetHungerMessage", screen);
         Assert.Contains("eating", Player.Do("wait 1", "show"));
         Assert.DoesNotContain("eating", Player.Do("wait 4", "show"));
         Assert.False(GameData.instance.IsTimeToFeed());
+        // The next meal comes 1 to 2 minutes later.
+        Assert.InRange((GameData.instance.nextFeedingTime - DateTime.UtcNow).TotalSeconds, 65, 120);
     }
 }

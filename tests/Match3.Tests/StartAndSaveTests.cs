@@ -1,5 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using SA.Common.Pattern;
+using SerializationExtentions;
+using UnityEngine;
 using Xunit;
 
 /// <summary>Jobs 2 and 3: start-up with consent, and progress saved and read back.</summary>
@@ -36,6 +40,15 @@ public class StartAndSaveTests
         Assert.DoesNotContain("Privacy Policy", screen);
         Assert.Contains("Silver: 900", screen);
         Assert.Matches(@"Room 2000: Chair \(", screen);
+
+        // A save from before the level was kept in it: the level and its counter come from the old key.
+        var old = GameData.instance.CreateSaveData().GetObject<Dictionary<byte, object>>();
+        old.Remove(11);
+        PlayerPrefs.SetString("PM3_Save", Convert.ToBase64String(old.GetBytes()));
+        PlayerPrefs.SetInt("LEVEL", 7);
+        Player.Start("loader", folder);
+        Assert.Contains("[PlayButton] 8", Player.Do("wait 1", "show"));
+        Assert.Equal(7, GameData.instance.GetCounterValue("LEVEL"));
     }
 
     /// <summary>

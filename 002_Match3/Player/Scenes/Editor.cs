@@ -112,14 +112,10 @@ public static class EditorScenes
         editor.gemsTargetgButton = Build.Button("GemsTab", properties, "Gems target");
         editor.foodTargetgButton = Build.Button("FoodTab", properties, "Food target");
         editor.fansTargetgButton = Build.Button("FansTab", properties, "Fans");
-        // The rows' lists lie outside the panels that the tabs hide: the editor fills both lists
-        // whichever tab is shown, and finds each row's toggle and field only on active objects.
         editor.spawnInfoPanel = Build.UI("SpawningPanel", properties);
-        Build.Text("Title", editor.spawnInfoPanel.transform, "Spawn odds below");
         editor.gemsLevelTargetPanel = Build.UI("GemsPanel", properties);
-        Build.Text("Title", editor.gemsLevelTargetPanel.transform, "Gem targets below");
-        editor.spawnInfoContentPanel = Build.UI("SpawnList", properties, typeof(VerticalLayoutGroup));
-        editor.gemsLevelTargetContentPanel = Build.UI("GemTargetList", properties, typeof(VerticalLayoutGroup));
+        editor.spawnInfoContentPanel = Build.UI("SpawnList", editor.spawnInfoPanel.transform, typeof(VerticalLayoutGroup));
+        editor.gemsLevelTargetContentPanel = Build.UI("GemTargetList", editor.gemsLevelTargetPanel.transform, typeof(VerticalLayoutGroup));
         editor.foodLevelTargetPanel = Build.UI("FoodPanel", properties);
         editor.foodCountInput = Build.InputField("FoodCount", editor.foodLevelTargetPanel.transform);
         editor.fansSettingsPanel = Build.UI("FansPanel", properties);

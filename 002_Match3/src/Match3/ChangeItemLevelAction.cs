@@ -164,6 +164,7 @@ namespace Match3
             {
                 return;
             }
+            _state = State.Staying;
             if ((bool)fromCellLO)
             {
                 if (fromCellLO.IsStayAndWaiting || fromCellLO.State == LevelObject.LevelObjectState.Destroying)
@@ -212,7 +213,6 @@ namespace Match3
             }
             // Asks for match detection now that the swap has landed.
             Level.instance._updateMatches = true;
-            _state = State.Staying;
         }
 
         internal bool isDounbleSuperBonus

@@ -153,7 +153,7 @@ namespace Match3
 
             if (savedlevelData != null)
             {
-                LoadLevel(savedlevelData);
+                LoadLevel(savedlevelData, levelIndexToOpen);
             }
             else if (serverLevel != null)
             {
@@ -570,7 +570,6 @@ namespace Match3
             yield return new WaitForEndOfFrame();
             Level.levelDataToLoad = savedlevelData;
             Level.levelInfo = serverLevel;
-            Level.levelName = serverLevel.level_id.ToString();
             Level.sceneNameToReturn = "editor";
             UnityEngine.SceneManagement.SceneManager.LoadScene("play");
         }
@@ -648,11 +647,11 @@ namespace Match3
                     if (!levelObject.isSpawnable) continue;
                     GameObject percentItem =
                         Instantiate<GameObject>(Resources.Load<GameObject>("LevelEditor/SpawnItem"));
-                    percentItem.transform.FindChild("Image").GetComponentInChildren<Image>().sprite =
+                    percentItem.transform.FindChild("Image").GetComponentInChildren<Image>(true).sprite =
                         levelObject.GetComponentInChildren<SpriteRenderer>().sprite;
                     percentItem.transform.SetParent(spawnInfoContentPanel.transform);
                     percentItem.transform.localScale = Vector3.one;
-                    var toggle = percentItem.GetComponentInChildren<Toggle>();
+                    var toggle = percentItem.GetComponentInChildren<Toggle>(true);
                     toggle.isOn = level.levelData.spawningInfo.Any(t => t.levelObjectId == loId);
                     toggle.onValueChanged.AddListener((isOn) =>
                     {
@@ -686,7 +685,7 @@ namespace Match3
                         }
                     });
                     var spawnInfoForId = level.levelData.spawningInfo.FirstOrDefault(t => t.levelObjectId == loId);
-                    var inputField1 = percentItem.GetComponentInChildren<InputField>();
+                    var inputField1 = percentItem.GetComponentInChildren<InputField>(true);
                     inputField1.text = spawnInfoForId == null ? string.Empty : spawnInfoForId.probability.ToString();
                     inputField1.interactable = spawnInfoForId != null;
                     inputField1.onEndEdit.AddListener((text) =>
@@ -724,11 +723,11 @@ namespace Match3
                     if (!(levelObject is Gem) || !levelObject.isSpawnable) continue;
                     GameObject targetItem =
                         Instantiate<GameObject>(Resources.Load<GameObject>("LevelEditor/GemTargetItem"));
-                    targetItem.transform.FindChild("Image").GetComponentInChildren<Image>().sprite =
+                    targetItem.transform.FindChild("Image").GetComponentInChildren<Image>(true).sprite =
                         levelObject.GetComponentInChildren<SpriteRenderer>().sprite;
                     targetItem.transform.SetParent(gemsLevelTargetContentPanel.transform);
                     targetItem.transform.localScale = Vector3.one;
-                    var toggle = targetItem.GetComponentInChildren<Toggle>();
+                    var toggle = targetItem.GetComponentInChildren<Toggle>(true);
                     toggle.isOn = level.levelData.levelTargets.Any(t => t.type == LevelTargetType.Gems && t.levelObjectId == loId);
                     toggle.onValueChanged.AddListener((isOn) =>
                     {
@@ -763,7 +762,7 @@ namespace Match3
                         }
                     });
                     var targetInfoForId = level.levelData.levelTargets.FirstOrDefault(t => t.type == LevelTargetType.Gems && t.levelObjectId == loId);
-                    var inputField1 = targetItem.GetComponentInChildren<InputField>();
+                    var inputField1 = targetItem.GetComponentInChildren<InputField>(true);
                     inputField1.text = targetInfoForId == null ? string.Empty : targetInfoForId.count.ToString();
                     inputField1.interactable = targetInfoForId != null;
                     inputField1.onEndEdit.AddListener((text) =>

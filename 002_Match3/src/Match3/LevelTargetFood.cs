@@ -35,8 +35,7 @@ namespace Match3
 		}
 
 		public override bool IsCurrentLevelTarget(Level level) {
-			// Checks for gift boxes, the same test LevelTargetGifts uses.
-			return level.levelData.cells.Any(t => t != null && t.levelObjectId >= 0 && Level.instance.levelObjects[t.levelObjectId] is GiftBoxLevelObject);
+			return level.levelData.levelTargets.Any(t => t.type == LevelTargetType.Food);
 		}
 
 		public override string GetLevelTargetName() {

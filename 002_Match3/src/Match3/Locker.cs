@@ -46,7 +46,7 @@ namespace Match3
 
 			// The delay counts down by the level's time step each update and the locker breaks
 			// once it drops below zero.
-			destroyDelay -= Level.instance.time;
+			destroyDelay -= Level.instance.deltaTime;
 			if (destroyDelay < 0)
 			{
 				DestroyLocker(true);

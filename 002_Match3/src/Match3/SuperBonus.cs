@@ -18,6 +18,7 @@ namespace Match3
 			base.OnLevelObjectHit(isMatch, delay);
 			if (isMatch)
 				return;
+			SetState(LevelObjectState.Destroying);
 		}
 
 		public void Boom(int matchId) {
