@@ -80,22 +80,8 @@ namespace SerializationExtentions
                 // ToBinary keeps the DateTimeKind.
                 case DateTime v: writer.Write(DateTimeTag); writer.Write(v.ToBinary()); break;
                 case byte[] v: writer.Write(BytesTag); writer.Write7BitEncodedInt(v.Length); writer.Write(v); break;
-                case List<object> v:
-                    writer.Write(ListObjectTag);
-                    writer.Write7BitEncodedInt(v.Count);
-                    foreach (var item in v)
-                    {
-                        WriteValue(writer, item);
-                    }
-                    break;
-                case List<string> v:
-                    writer.Write(ListStringTag);
-                    writer.Write7BitEncodedInt(v.Count);
-                    foreach (var item in v)
-                    {
-                        WriteValue(writer, item);
-                    }
-                    break;
+                case List<object> v: WriteList(writer, ListObjectTag, v); break;
+                case List<string> v: WriteList(writer, ListStringTag, v); break;
                 case Dictionary<byte, object> v: writer.Write(DictByteTag); WriteEntries(writer, v); break;
                 case Dictionary<string, object> v:
                     writer.Write(DictStringTag);
@@ -127,6 +113,16 @@ namespace SerializationExtentions
                     writer.Write(customType.code);
                     WriteEntries(writer, customType.MapToDictionary(value));
                     break;
+            }
+        }
+
+        static void WriteList(BinaryWriter writer, byte tag, IList list)
+        {
+            writer.Write(tag);
+            writer.Write7BitEncodedInt(list.Count);
+            foreach (var item in list)
+            {
+                WriteValue(writer, item);
             }
         }
 
