@@ -90,12 +90,25 @@ public static class Game
                 paused = false;
                 Host.Pause(false);
                 break;
+            case "key":
+                KeyCode key;
+                if (!Enum.TryParse(rest, out key))
+                {
+                    return "No key '" + rest + "'. Keys: " + string.Join(", ", Enum.GetNames(typeof(KeyCode))) + "\n";
+                }
+                Input.SetKey(key);
+                break;
             case "quit":
+                // As a phone does: the app is paused before it closes.
+                if (!paused)
+                {
+                    Host.Pause(true);
+                }
                 quit = true;
                 Host.Quit();
                 return "";
             default:
-                return "Unknown command: " + words[0] + ". Commands: show, click NAME, type NAME TEXT, drag X1 Y1 X2 Y2, tap X Y, wait SECONDS, pause, resume, quit\n";
+                return "Unknown command: " + words[0] + ". Commands: show, click NAME, type NAME TEXT, drag X1 Y1 X2 Y2, tap X Y, key NAME, wait SECONDS, pause, resume, quit\n";
         }
         if (!paused)
         {
@@ -374,7 +387,7 @@ public static class Program
     public static int Main(string[] args)
     {
         Game.Setup(args.Length > 0 ? args[0] : "loader");
-        Console.WriteLine("Started at " + Host.activeScene + ". Commands: show, click NAME, type NAME TEXT, drag X1 Y1 X2 Y2, tap X Y, wait SECONDS, pause, resume, quit");
+        Console.WriteLine("Started at " + Host.activeScene + ". Commands: show, click NAME, type NAME TEXT, drag X1 Y1 X2 Y2, tap X Y, key NAME, wait SECONDS, pause, resume, quit");
         string line;
         while (!Game.quit && (line = Console.ReadLine()) != null)
         {

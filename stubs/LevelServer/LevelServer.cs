@@ -1,5 +1,6 @@
 // Stand-in for the game's level server (the API behind ServerDataAPI): answers the posted form of
-// each request from users in a settings file and levels, previews and results kept in a folder.
+// each request from users in a settings file and levels, previews and results kept in a folder;
+// each request is logged.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -88,6 +89,8 @@ public class LevelServer
     public string Handle(string url, Dictionary<string, string> form)
     {
         object response;
+        // The log shows each request: its method and the level (or stored version) it names.
+        Console.Error.WriteLine("Level server: " + Field(form, "method") + " " + Field(form, "level_id") + Field(form, "id"));
         try
         {
             response = Run(Field(form, "method"), form);

@@ -1,5 +1,6 @@
 // Stand-in for the Android native plugin's local notifications (AndroidNotificationManager): the
-// scheduled notifications are recorded in Instance.Scheduled, where tests read them.
+// scheduled notifications are recorded in Instance.Scheduled, where tests read them; schedules
+// and cancels are logged.
 using System.Collections.Generic;
 using SA.Common.Pattern;
 using UnityEngine;
@@ -19,6 +20,7 @@ public class AndroidNotificationManager : Singleton<AndroidNotificationManager>
 
     public void CancelAllLocalNotifications()
     {
+        Debug.Log("Notifications cancelled: " + Scheduled.Count);
         Scheduled.Clear();
     }
 

@@ -38,13 +38,14 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// The mouse (button 0) as the host sets it; a press or release shows as Down/Up during the
-    /// next frame only.
+    /// The mouse (button 0) and a key as the host sets them; a press or release shows as Down/Up
+    /// during the next frame only.
     /// </summary>
     public static class Input
     {
         static Vector3 mouse;
         static bool held, down, up;
+        static KeyCode? keyDown;
 
         public static Vector3 mousePosition
         {
@@ -66,10 +67,15 @@ namespace UnityEngine
             return button == 0 && up;
         }
 
-        /// <summary>The phone has no keyboard: no key is ever pressed.</summary>
         public static bool GetKeyDown(KeyCode key)
         {
-            return false;
+            return keyDown == key;
+        }
+
+        /// <summary>Host side: presses the key for the next frame.</summary>
+        public static void SetKey(KeyCode key)
+        {
+            keyDown = key;
         }
 
         /// <summary>Host side: moves the mouse (screen pixels) and presses or releases button 0.</summary>
@@ -86,6 +92,7 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             down = up = false;
+            keyDown = null;
         }
 
         internal static void Reset()

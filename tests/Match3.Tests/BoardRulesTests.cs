@@ -120,11 +120,12 @@ public class BoardRulesTests
         LevelCell stacked = L.cells[5, 2];
         stacked.data.firstLockerId = 0;
         stacked.CreateFirstLocker();
-        string[] rows = LevelPlay.Rows();
-        Assert.Equal("   1~~~~~3  ", rows[2]);
-        Assert.Equal("   1&3#1&3  ", rows[4]);
-        Assert.Equal("   341#341  ", rows[5]);
-        Assert.Equal('#', LevelPlay.Rows(Player.Do("click HammerButton", "tap 5 2", "show"))[2][5]);
+        // The board shows the pieces under ice and in chains, marked; a box hides its piece.
+        string shown = Game.Show();
+        Assert.Contains("\n 2           1 ~2 ~# ~4 ~1 ~2  3\n", shown);
+        Assert.Contains("\n 4           1 &2  3  #  1 &2  3\n", shown);
+        Assert.Contains("\n 5           3  4  1  #  3  4  1\n", shown);
+        Assert.Contains("\n 2           1 ~2  # ~4", Player.Do("click HammerButton", "tap 5 2", "show"));
         Assert.Equal('3', LevelPlay.Rows(Player.Do("click HammerButton", "tap 5 2", "show"))[2][5]);
         Assert.Empty(seen);
         // Now a blast next to it takes the piece; the ice beside it breaks after its distance's delay.

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -145,6 +146,19 @@ public class EditorAndServerTests
         Player.Do("click StartButton", "wait 0.5", "drag 6 3 6 4", "wait 3", "click ContinueButton", "wait 0.5");
         Assert.StartsWith("Editing level 1: 1 moves", Level());
         Assert.Equal(new[] { "0", "Editor", "Editor", "2", "1" }, Listed(Login("editor-code", folder), 2));
+    }
+
+    [Fact]
+    public void F10SendsThePreviewOfTheOpenedVersionWithoutSavingTheLevel()
+    {
+        string folder = Player.Start("startup");
+        Login("editor-code", folder);
+        Edit(2);
+        string preview = Path.Combine(folder, "LevelServer", "previews", Match3.LevelEditor.serverLevel.id + ".txt");
+        Assert.False(File.Exists(preview));
+        Player.Do("key F10", "wait 0.5");
+        Assert.NotEmpty(File.ReadAllText(preview));
+        Assert.Equal(new[] { "0", "Editor", "Editor", "1", "0" }, Listed(Login("editor-code", folder), 2));
     }
 
     [Fact]

@@ -32,4 +32,14 @@ public class MainMenuTests
         Assert.Contains("Header Text: Achievements", Player.Do("click Close", "click AchievementsButton", "show"));
         Assert.Matches(@"Title: Homes\s+\[Home#1\]", Player.Do("click Close", "click RoomsButton", "show"));
     }
+
+    [Fact]
+    public void F8AsksToStartAgainFromTheFirstLevelYesDoesNoKeeps()
+    {
+        Player.MenuAtLevel(1);
+        Assert.Contains("Message: Start again from the first level?", Player.Do("key F8", "show"));
+        Assert.Contains("[PlayButton] 2", Player.Do("click No", "show"));
+        Assert.Contains("[PlayButton] 1", Player.Do("key F8", "click Yes", "show"));
+        Assert.Equal(0, GameData.instance.currentLevel);
+    }
 }

@@ -271,7 +271,7 @@ public class PlayTests
     [Fact]
     public void LevelPlayedToItsTargetWinsAndThenPaysItsRewardAndOpensTheNext()
     {
-        LevelPlay.Open();
+        string folder = LevelPlay.Open();
         LevelPlay.Play('1');
         string shown = Game.Show();
         Assert.Contains("Win: Level complete!", shown);
@@ -286,6 +286,13 @@ public class PlayTests
         Assert.Contains("scene: main_menu", shown);
         Assert.Contains("Silver: " + (1000 + reward), shown);
         Assert.Contains("Lives: 5", shown);
+        Assert.Contains("[PlayButton] 2", shown);
+
+        // Quit pauses the app first, as a phone does: the win is kept for the next start.
+        Player.Do("quit");
+        Player.Start("loader", folder);
+        shown = Player.Do("wait 1", "show");
+        Assert.Contains("Silver: " + (1000 + reward), shown);
         Assert.Contains("[PlayButton] 2", shown);
     }
 

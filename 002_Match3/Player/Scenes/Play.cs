@@ -319,11 +319,11 @@ public static class PlayScene
         sb.Append(level.levelCompleted ? (Level.stats.is_win ? ", won\n" : ", lost\n") : "\n");
         sb.Append("Targets: " + string.Join(", ", level._currentLevelTargets.Select(TargetName)) + "\n");
         Grid(sb, c => Symbol(level, c));
-        sb.Append("1-6 gem, B bomb, D dynamite, S super bonus, F food, G gift box, W fan, # box, ~ ice, & chain, . empty, blank: no cell\n");
+        sb.Append("1-6 gem, B bomb, D dynamite, S super bonus, F food, G gift box, W fan, # box, . empty, blank: no cell; ~ before a piece: under ice, & before it: in a chain\n");
         if (level.levelData.cells.Any(d => d != null && d.countPlates > 0))
         {
             sb.Append("Plates:\n");
-            Grid(sb, c => c.countPlates > 0 ? (char)('0' + c.countPlates) : '.');
+            Grid(sb, c => c.countPlates > 0 ? " " + c.countPlates : " .");
         }
         return sb.ToString();
     }
@@ -334,7 +334,8 @@ public static class PlayScene
         return name + " " + t.GetFinalCounter();
     }
 
-    static void Grid(StringBuilder sb, Func<LevelCell, char> symbol)
+    /// <summary>Each cell takes three characters: a space, then the two that symbol gives.</summary>
+    static void Grid(StringBuilder sb, Func<LevelCell, string> symbol)
     {
         for (int y = Level.height - 1; y >= 0; y--)
         {
@@ -342,33 +343,30 @@ public static class PlayScene
             for (int x = 0; x < Level.width; x++)
             {
                 LevelCell c = Level.instance.cells[x, y];
-                row.Append("  ").Append(c ? symbol(c) : ' ');
+                row.Append(' ').Append(c ? symbol(c) : "  ");
             }
             sb.Append(row.ToString().TrimEnd()).Append('\n');
         }
         sb.Append("  ").Append(string.Concat(Enumerable.Range(0, Level.width).Select(x => x.ToString().PadLeft(3)))).Append('\n');
     }
 
-    static char Symbol(Level level, LevelCell c)
+    /// <summary>The piece, marked before by ice or a chain that holds it; a box hides its piece.</summary>
+    static string Symbol(Level level, LevelCell c)
     {
         LevelObject o = c.levelObject;
-        // The top layer shows: ice over a box over the piece.
-        if (c.secondLocker || c.firstLocker)
+        char mark = c.secondLocker ? '~' : o && o.locker ? '&' : ' ';
+        if (c.firstLocker)
         {
-            return c.secondLocker ? '~' : '#';
+            return mark + "#";
         }
         if (!o)
         {
-            return '.';
-        }
-        if (o.locker)
-        {
-            return '&';
+            return mark + ".";
         }
         if (o.matchId > 0)
         {
-            return (char)('0' + o.matchId);
+            return mark.ToString() + o.matchId;
         }
-        return o is SuperBonus ? 'S' : o is Bomb ? (o.id == level.dynamiteId ? 'D' : 'B') : o is FoodLevelObject ? 'F' : o is GiftBoxLevelObject ? 'G' : o is FanLevelObject ? 'W' : '?';
+        return mark + (o is SuperBonus ? "S" : o is Bomb ? (o.id == level.dynamiteId ? "D" : "B") : o is FoodLevelObject ? "F" : o is GiftBoxLevelObject ? "G" : o is FanLevelObject ? "W" : "?");
     }
 }
