@@ -271,5 +271,24 @@ public class BoardRulesTests
             var to = ring[(i + 1) % ring.Length];
             Assert.Same(L.cells[4 + to.x, 2 + to.y], after[i]);
         }
+
+        // A box on the ring goes round with the next turn (moves spent with no line, so that none
+        // breaks it); broken where it stands then, the ice it turns into takes that cell, not its first one.
+        LevelPlay.Settle();
+        L.cells[3, 2].data.firstLockerId = 0;
+        L.cells[3, 2].CreateFirstLocker();
+        CellLocker box = L.cells[3, 2].firstLocker;
+        box.replaceTo = Resources.Load<GameObject>("Level/Ice");
+        for (int i = 0; i < 3; i++)
+        {
+            L.AddStep();
+            LevelPlay.Settle();
+        }
+        Assert.Same(box, L.cells[3, 1].firstLocker);
+        CellLocker cameIn = L.cells[3, 2].firstLocker;
+        Player.Do("click HammerButton", "tap 3 1");
+        LevelPlay.Settle();
+        Assert.Equal("Ice(Clone)", L.cells[3, 1].firstLocker.name);
+        Assert.Same(cameIn, L.cells[3, 2].firstLocker);
     }
 }

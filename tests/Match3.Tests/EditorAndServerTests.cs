@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// Jobs 12 (the level server from the startup scene) and 11 (the level editor). The server
-/// starts with levels 0 and 1 by the user Editor.
+/// starts with the game's levels 0 to 5 by the user Editor.
 /// </summary>
 public class EditorAndServerTests
 {
@@ -52,11 +52,11 @@ public class EditorAndServerTests
 
         shown = Login("editor-code", folder);
         Assert.DoesNotContain("[Login]", shown);
-        Assert.Equal(new[] { "1", "Editor", "Editor", "1", "0" }, Listed(shown, 1));
-        Assert.Equal(new[] { "0", "Editor", "Editor", "1", "0" }, Listed(shown, 2));
+        Assert.Equal(new[] { "5", "Editor", "Editor", "1", "0" }, Listed(shown, 1));
+        Assert.Equal(new[] { "0", "Editor", "Editor", "1", "0" }, Listed(shown, 6));
 
         // Level 1 has plates in the middle and a bomb.
-        shown = Player.Do("click LevelView#1", "click Играть", "wait 0.5", "show");
+        shown = Player.Do("click LevelView#5", "click Играть", "wait 0.5", "show");
         Assert.Contains("scene: play", shown);
         Assert.Contains("Targets: plates 0 / 10", shown);
         Assert.Contains("  B  ", shown);
@@ -77,11 +77,11 @@ public class EditorAndServerTests
         Assert.Contains("[Button1] * Редактировать", Player.Do("click LevelView#1", "show"));
         Assert.Contains("Создать уровень?", Player.Do("click Отмена", "click CreateLevel", "show"));
         string level = Level("click Да", "wait 0.5");
-        Assert.StartsWith("Editing level 3, version 1", level);
+        Assert.StartsWith("Editing level 7, version 1", level);
         Assert.DoesNotMatch(@"\n [0-8] ", level);
 
         shown = Login("designer-code", folder);
-        Assert.Equal(new[] { "2", "Designer", "Designer", "1", "0" }, Listed(shown, 1));
+        Assert.Equal(new[] { "6", "Designer", "Designer", "1", "0" }, Listed(shown, 1));
         Assert.Contains("[Button1] Редактировать", Player.Do("click LevelView#1", "show"));
     }
 
@@ -89,7 +89,7 @@ public class EditorAndServerTests
     public void EachEditChangesTheLevelAndUndoAndRedoRestoreAndReapplyIt()
     {
         Login("editor-code");
-        string before = Edit(2);
+        string before = Edit(6);
         Assert.Contains("Cells: (3,5) spawner; (4,5) spawner", before);
         string[] edits =
         {
@@ -120,13 +120,13 @@ public class EditorAndServerTests
     {
         string folder = Player.Start("startup");
         Login("editor-code", folder);
-        Edit(2);
+        Edit(6);
         string level = Level("click ObjectsMode", "click EditorItemButton#9", "tap 3 0", "click PropertiesMode", "type StepsOrSeconds 1", "click Save", "wait 0.5");
         Assert.StartsWith("Editing level 1, version 2: 1 moves", level);
 
         string shown = Login("editor-code", folder);
-        Assert.Equal(new[] { "0", "Editor", "Editor", "2", "0" }, Listed(shown, 2));
-        Assert.Equal(level, Edit(2));
+        Assert.Equal(new[] { "0", "Editor", "Editor", "2", "0" }, Listed(shown, 6));
+        Assert.Equal(level, Edit(6));
 
         // Play: the edited level with its one move; a swap of three 1s loses it, the result goes
         // to the server and the editor opens again.
@@ -145,7 +145,7 @@ public class EditorAndServerTests
         Assert.Contains("Level 1: 1 moves left", shown);
         Player.Do("click StartButton", "wait 0.5", "drag 6 3 6 4", "wait 3", "click ContinueButton", "wait 0.5");
         Assert.StartsWith("Editing level 1: 1 moves", Level());
-        Assert.Equal(new[] { "0", "Editor", "Editor", "2", "1" }, Listed(Login("editor-code", folder), 2));
+        Assert.Equal(new[] { "0", "Editor", "Editor", "2", "1" }, Listed(Login("editor-code", folder), 6));
     }
 
     [Fact]
@@ -153,19 +153,19 @@ public class EditorAndServerTests
     {
         string folder = Player.Start("startup");
         Login("editor-code", folder);
-        Edit(2);
+        Edit(6);
         string preview = Path.Combine(folder, "LevelServer", "previews", Match3.LevelEditor.serverLevel.id + ".txt");
         Assert.False(File.Exists(preview));
         Player.Do("key F10", "wait 0.5");
         Assert.NotEmpty(File.ReadAllText(preview));
-        Assert.Equal(new[] { "0", "Editor", "Editor", "1", "0" }, Listed(Login("editor-code", folder), 2));
+        Assert.Equal(new[] { "0", "Editor", "Editor", "1", "0" }, Listed(Login("editor-code", folder), 6));
     }
 
     [Fact]
     public void APortalIsUniquePerStartAndEndAndGoesWithACell()
     {
         Login("editor-code");
-        Edit(2);
+        Edit(6);
         Player.Do("click SpawnersMode", "click SetPortals");
         Assert.Contains("Portals: (3,5)->(4,0)\n", Level("drag 3 5 3 0", "drag 3 5 4 0"));
         Assert.Contains("Portals: (5,5)->(4,0)\n", Level("drag 5 5 4 0"));
@@ -181,7 +181,7 @@ public class EditorAndServerTests
     public void SettingsSetTheGoalsSpawnsAndFans()
     {
         Login("editor-code");
-        Edit(2);
+        Edit(6);
         Player.Do("click ObjectsMode", "click EditorItemButton#13", "tap 3 0", "click PropertiesMode");
         string level = Level("click GemsTab", "click Target#2", "type Count#2 15", "click SpawningTab", "click Spawn#5", "type Probability#5 30");
         Assert.Contains("Targets: Gems 1 x10, Gems 2 x15\n", level);

@@ -1,3 +1,5 @@
+using System.Linq;
+using UnityEngine;
 using Xunit;
 
 /// <summary>Job 4: the main menu's values and the windows its buttons open.</summary>
@@ -41,5 +43,22 @@ public class MainMenuTests
         Assert.Contains("[PlayButton] 2", Player.Do("click No", "show"));
         Assert.Contains("[PlayButton] 1", Player.Do("key F8", "click Yes", "show"));
         Assert.Equal(0, GameData.instance.currentLevel);
+    }
+
+    [Fact]
+    public void RewardedCoinsOverAnObjectOfTheRoomPayOnceAndNeverLessThanNothing()
+    {
+        Player.Menu();
+        Player.Buy("InteriorsTab", 1);
+        Transform chair = UnityEngine.Object.FindObjectsOfType<RoomItem>().Single().transform;
+        RewardedCoins.Show(chair, 25);
+        Assert.Contains("Amount: +25", Game.Show());
+        string shown = Player.Do("wait 2", "show");
+        Assert.Contains("Silver: 925", shown);
+        Assert.DoesNotContain("Amount:", shown);
+        RewardedCoins.Show(chair, -5);
+        Assert.Contains("Amount: +0", Game.Show());
+        Assert.Contains("Silver: 925", Player.Do("wait 2", "show"));
+        Assert.Equal(25, GameData.instance.GetCounterValue("MONEY"));
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Match3;
 using UnityEngine;
@@ -297,6 +298,17 @@ public class PlayTests
     }
 
     [Fact]
+    public void EveryShippedLevelsResultGoesToItsLevelOnTheServer()
+    {
+        // The third level: level_id 2 of its _info file, stored on the server as version 3.
+        string folder = LevelPlay.Open(2);
+        LevelPlay.Play('2');
+        Assert.True(Level.stats.is_win);
+        Player.Do("wait 1");
+        Assert.Single(File.ReadAllLines(Path.Combine(folder, "LevelServer", "results", "3.jsonl")));
+    }
+
+    [Fact]
     public void LevelLostWhenTimeRunsOutTakesALife()
     {
         LevelPlay.Open(3);
@@ -374,6 +386,11 @@ public class PlayTests
         shown = Player.Do("drag 6 5 6 4", "wait 1", "show");
         Assert.Equal("   411341   ", LevelPlay.Rows(shown)[4]);
         Assert.Contains("Level 1: 20 moves left", shown);
+        // Nor does the armed hammer break a cell that the tutorial locked.
+        string[] rows = LevelPlay.Rows(shown);
+        int hammers = GameData.instance.GetBonusCount(LevelBonusType.Hammer);
+        Assert.Equal(rows, LevelPlay.Rows(Player.Do("click HammerButton", "tap 3 0", "wait 1", "show")));
+        Assert.Equal(hammers, GameData.instance.GetBonusCount(LevelBonusType.Hammer));
         shown = Player.Do("drag 6 3 6 4", "wait 1", "show");
         Assert.DoesNotContain("Message: Swap these", shown);
         Assert.Contains("Level 1: 19 moves left", shown);

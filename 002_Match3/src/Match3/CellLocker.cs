@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 namespace Match3
@@ -17,6 +18,8 @@ namespace Match3
 
         protected override void DestroyLocker(bool effect)
         {
+            // A fan may have moved the locker since Init: its cell is the one that holds it now.
+            _cell = Level.instance.cells.Cast<LevelCell>().FirstOrDefault(c => c && (c.firstLocker == this || c.secondLocker == this)) ?? _cell;
             CellLocker a = null;
             if (replaceTo)
             {

@@ -524,13 +524,13 @@ namespace Match3
         }
 
         /// <summary>
-        /// An armed hammer hits the tapped cell and uses up one hammer; otherwise a handled click
-        /// on the piece (a bonus going off) costs a move.
+        /// An armed hammer hits the tapped cell, unless a tutorial locked it, and uses up one
+        /// hammer; otherwise a handled click on the piece (a bonus going off) costs a move.
         /// </summary>
         void OnTap(LevelCell c)
         {
             LevelBonusButton hammer = FindObjectsOfType<LevelBonusButton>().FirstOrDefault(b => b._used && b.bonusID == LevelBonusType.Hammer);
-            if (hammer && (c.levelObject || c.hasLocker || c.countPlates > 0))
+            if (hammer && !c.ManuallyLocked && (c.levelObject || c.hasLocker || c.countPlates > 0))
             {
                 cellsActions[c.x, c.y].MarkHited();
                 GameData.instance.DecrementBonus(LevelBonusType.Hammer);
