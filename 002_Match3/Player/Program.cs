@@ -25,14 +25,10 @@ public static class Game
 
     /// <summary>
     /// Starts afresh at the scene: every builder is registered here, one line per scene file.
-    /// The data folder is dataFolder if given (it sets MATCH3_DATA), else the one MATCH3_DATA names.
+    /// The data folder is the one MATCH3_DATA names.
     /// </summary>
-    public static void Setup(string scene = "loader", string dataFolder = null)
+    public static void Setup(string scene = "loader")
     {
-        if (dataFolder != null)
-        {
-            Environment.SetEnvironmentVariable("MATCH3_DATA", dataFolder);
-        }
         Host.Reset();
         views.Clear();
         quit = paused = false;

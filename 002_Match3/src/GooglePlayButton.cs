@@ -42,7 +42,7 @@ public class GooglePlayButton : MonoBehaviour
         if (result.IsSuccess)
         {
             button.interactable = false;
-            // Only a sign-in this button started loads the player's save.
+            // Only a sign-in this button started loads the Google Play achievements.
             if (waitingResponse)
             {
                 GameData.instance.OnUserAuthenticatedSuccessfully();

@@ -647,7 +647,7 @@ namespace Match3
                     if (!levelObject.isSpawnable) continue;
                     GameObject percentItem =
                         Instantiate<GameObject>(Resources.Load<GameObject>("LevelEditor/SpawnItem"));
-                    percentItem.transform.FindChild("Image").GetComponentInChildren<Image>(true).sprite =
+                    percentItem.transform.FindChild("Image").GetComponentInChildren<Image>().sprite =
                         levelObject.GetComponentInChildren<SpriteRenderer>().sprite;
                     percentItem.transform.SetParent(spawnInfoContentPanel.transform);
                     percentItem.transform.localScale = Vector3.one;
@@ -723,7 +723,7 @@ namespace Match3
                     if (!(levelObject is Gem) || !levelObject.isSpawnable) continue;
                     GameObject targetItem =
                         Instantiate<GameObject>(Resources.Load<GameObject>("LevelEditor/GemTargetItem"));
-                    targetItem.transform.FindChild("Image").GetComponentInChildren<Image>(true).sprite =
+                    targetItem.transform.FindChild("Image").GetComponentInChildren<Image>().sprite =
                         levelObject.GetComponentInChildren<SpriteRenderer>().sprite;
                     targetItem.transform.SetParent(gemsLevelTargetContentPanel.transform);
                     targetItem.transform.localScale = Vector3.one;

@@ -38,21 +38,14 @@ namespace PetsM3
         }
 
         /// <summary>
-        /// Starts the meal; an instant one is over at once.
+        /// Starts the meal, over after eatingTime.
         /// </summary>
         public void Eat(bool instant)
         {
             feedingQueued = false;
             eating = true;
             pet.anim.animator.SetBool("isEating", true);
-            if (instant)
-            {
-                FinishEating();
-            }
-            else
-            {
-                eatingCo = StartCoroutine(EatingCo());
-            }
+            eatingCo = StartCoroutine(EatingCo());
         }
 
         IEnumerator EatingCo()

@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using I2.Loc;
 using PetsM3.Data;
 
 namespace PetsM3.UI
 {
     /// <summary>
-    /// The shop's "Store" tab: the bought items that stand in no room. A click puts one into the
-    /// current room.
+    /// The shop's "Store" tab: lists the bought items that stand in no room.
     /// </summary>
     public class Inventory : MonoBehaviour
     {
@@ -44,7 +42,6 @@ namespace PetsM3.UI
                 entry.name = data.model.name;
                 entry.transform.SetParent(container, false);
                 entry.GetComponent<Image>().sprite = data.icon;
-                entry.GetComponent<Button>().onClick.AddListener(() => PlaceItem(info, data));
                 entries.Add(entry);
             }
             return entries.Count;
@@ -57,23 +54,6 @@ namespace PetsM3.UI
                 Destroy(entry);
             }
             entries.Clear();
-        }
-
-        void PlaceItem(ApartmentItemInfo info, ItemData data)
-        {
-            bool isPet = data.itemType == ItemType.Pet;
-            if (isPet ? !RoomItemManager.instance.CanAddPetToRoom() : !RoomItemManager.instance.CanAddFurnitureToRoom())
-            {
-                Window.ShowMessage(ScriptLocalization.Get("[WarningHeader]"), ScriptLocalization.Get(isPet ? "[CatsLimitInRoomMessage]" : "[ItemsLimitInRoomMessage]"));
-                return;
-            }
-            var item = RoomItemManager.instance.AddItem(data, true);
-            item.uid = info.uid = Main.GetUID();
-            item.guid = info.guid;
-            info.roomId = GameData.instance.currentRoomId;
-            GameData.instance.UpdateApItem(item);
-            GameData.instance.Save();
-            GetComponentInParent<Window>().Close();
         }
     }
 }
