@@ -17,6 +17,9 @@ public static class Game
     /// <summary>Game time run after each command, so that the game reacts.</summary>
     const float settleTime = 0.5f;
 
+    /// <summary>What the user may type, as the start and an unknown command tell.</summary>
+    public const string commands = "show, click NAME, type NAME TEXT, drag X1 Y1 X2 Y2, tap X Y, key NAME, wait SECONDS, pause, resume, quit";
+
     /// <summary>What `show` adds below the screen's objects in a scene (the play scene's board).</summary>
     public static readonly Dictionary<string, Func<string>> views = new Dictionary<string, Func<string>>();
 
@@ -104,7 +107,7 @@ public static class Game
                 Host.Quit();
                 return "";
             default:
-                return "Unknown command: " + words[0] + ". Commands: show, click NAME, type NAME TEXT, drag X1 Y1 X2 Y2, tap X Y, key NAME, wait SECONDS, pause, resume, quit\n";
+                return "Unknown command: " + words[0] + ". Commands: " + commands + "\n";
         }
         if (!paused)
         {
@@ -383,7 +386,7 @@ public static class Program
     public static int Main(string[] args)
     {
         Game.Setup(args.Length > 0 ? args[0] : "loader");
-        Console.WriteLine("Started at " + Host.activeScene + ". Commands: show, click NAME, type NAME TEXT, drag X1 Y1 X2 Y2, tap X Y, key NAME, wait SECONDS, pause, resume, quit");
+        Console.WriteLine("Started at " + Host.activeScene + ". Commands: " + Game.commands);
         string line;
         while (!Game.quit && (line = Console.ReadLine()) != null)
         {
