@@ -790,11 +790,14 @@ public class GameData : MonoBehaviour
                     dataBytes = _loadedGame.Snapshot.bytes;
                 }
 
-                if (playerPrefsDataBytes != null)
+                // A snapshot that failed to load leaves the local copy.
+                if (dataBytes == null)
+                {
+                    dataBytes = playerPrefsDataBytes;
+                }
+                else if (playerPrefsDataBytes != null)
                 {
                     Debug.Log("Compare player prefs with GP");
-                    // dataBytes is null here if the snapshot load failed, yet it is read before
-                    // the play time comparison.
                     var google = dataBytes.GetObject<Dictionary<byte, object>>();
                     var prefs = playerPrefsDataBytes.GetObject<Dictionary<byte, object>>();
 
@@ -843,19 +846,19 @@ public class GameData : MonoBehaviour
             InitDefaultData();
             dataBytes = CreateSaveData();
         }
+        Dictionary<byte, object> data = null;
         try
         {
-            var data = dataBytes.GetObject<Dictionary<byte, object>>();
+            data = dataBytes.GetObject<Dictionary<byte, object>>();
             ReadData(data);
         }
         catch (Exception ex)
         {
-            // Both messages decode dataBytes again. If that decoding is what failed, these lines
-            // throw from inside the catch block.
+            // data stays null when the bytes themselves could not be decoded.
             SimpleMessageBox.Create("Error reading data, length: " + dataBytes.Length + ", data: "
-                + dataBytes.GetObject<Dictionary<byte, object>>(), ex.ToString());
+                + data, ex.ToString());
             SimpleMessageBox.Create("Error reading data",
-                dataBytes.GetObject<Dictionary<byte, object>>().ToDebugString());
+                data == null ? string.Empty : data.ToDebugString());
             InitDefaultData();
             dataBytes = CreateSaveData();
         }

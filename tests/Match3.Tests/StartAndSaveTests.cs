@@ -74,6 +74,31 @@ public class StartAndSaveTests
         Assert.InRange(GameData.instance.totalPlayTime, localPlayTime, localPlayTime + 2f);
         string cloud = File.ReadAllText(Path.Combine(folder, "Snapshots", "SaveGame_Debug.snapshot"));
         Assert.Contains("\"TotalPlayedTime\":" + (int)localPlayTime * 1000L, cloud);
+
+        // The cloud lists its copy but cannot load it: the local copy is read.
+        Player.Buy("InteriorsTab", 1);
+        Player.Do("pause", "resume");
+        File.Move(Path.Combine(folder, "Snapshots", "SaveGame_Debug.snapshot"), Path.Combine(folder, "Snapshots", "unreadable.snapshot"));
+        Player.Start("loader", folder);
+        Assert.Contains("Silver: 900", Player.Do("wait 1", "show"));
+    }
+
+    [Fact]
+    public void ASaveThatDoesNotDecodeGivesWayToDefaultData()
+    {
+        string folder = Player.Menu();
+        Player.Buy("InteriorsTab", 1);
+        Directory.Delete(Path.Combine(folder, "Snapshots"), true);
+        File.WriteAllBytes(Path.Combine(folder, "save.dat"), new byte[] { 255, 1, 2, 3 });
+        Player.Start("loader", folder);
+        Assert.Contains("Header: Error reading data", Player.Do("wait 1", "show"));
+        Assert.True(GameData.instance.initialized);
+        Assert.Equal(1000, GameData.instance.silverMoney);
+
+        // The default data is saved on leaving, so the next start opens the menu.
+        Player.Do("quit");
+        Player.Start("loader", folder);
+        Assert.Contains("Silver: 1000", Player.Do("wait 1", "show"));
     }
 
     /// <summary>The other device's save: the game's data with its money and play time.</summary>
