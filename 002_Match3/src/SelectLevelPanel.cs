@@ -40,7 +40,7 @@ public class SelectLevelPanel : MonoBehaviour
         
 		    StartCoroutine(ServerDataAPI.CreateLevel(levelData.Serialize(), delegate(Hashtable answer)
 		    {
-			    if (answer.ContainsKey("response"))
+			    if (answer != null && answer.ContainsKey("response"))
 			    {
 				    LevelEditor.serverLevel = new ServerLevelInfo();
 				    answer.GetHashtable("response").LoadInto(LevelEditor.serverLevel);
@@ -48,7 +48,7 @@ public class SelectLevelPanel : MonoBehaviour
     				
 				    SceneManager.LoadScene("editor");
 			    }
-			    else
+			    else if (answer != null)
 			    {
 				    Debug.Log(answer.ToJSON(true));
 			    }
@@ -60,7 +60,7 @@ public class SelectLevelPanel : MonoBehaviour
 	{
 		return StartCoroutine(ServerDataAPI.GetLevels(delegate(Hashtable answer)
 		{
-			if (answer.ContainsKey("response"))
+			if (answer != null && answer.ContainsKey("response"))
 			{
 				// Kept static so the last fetched list survives scene reloads.
 				levels = answer.GetArray("response").ToList<ServerLevelInfo>();
@@ -131,6 +131,9 @@ public class SelectLevelPanel : MonoBehaviour
 		StartCoroutine(ServerDataAPI.GetLevelData(serverLevel.level_id, 
 			delegate(Hashtable answer)
 			{
+				// A failed request or an error answer leaves the list as it is.
+				if (answer == null || !answer.ContainsKey("response"))
+					return;
 				// The answer fills in json_data; a parse failure is swallowed, leaving freshly
 				// initialised empty level data.
 				answer.GetHashtable("response").LoadInto(serverLevel);
@@ -158,6 +161,8 @@ public class SelectLevelPanel : MonoBehaviour
         LevelEditor.savedlevelData = null;
 		StartCoroutine(ServerDataAPI.GetLevelData(serverLevel.level_id, delegate(Hashtable answer)
 		{
+			if (answer == null || !answer.ContainsKey("response"))
+				return;
 			answer.GetHashtable("response").LoadInto(serverLevel);
 			LevelEditor.serverLevel = serverLevel;
 			SceneManager.LoadScene("editor");

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -60,6 +61,18 @@ public class EditorAndServerTests
         Assert.Contains("scene: play", shown);
         Assert.Contains("Targets: plates 0 / 10", shown);
         Assert.Contains("  B  ", shown);
+    }
+
+    [Fact]
+    public void WithTheNetworkDownTheListStaysAndNothingOpens()
+    {
+        string shown = Login("editor-code");
+        Host.RegisterWebHandler("api.example", (url, form) => throw new IOException("Network is unreachable"));
+        string log = Player.Log("click Reload", "wait 0.5", "click CreateLevel", "click Да", "wait 0.5",
+            "click LevelView#1", "click Играть", "wait 0.5", "click LevelView#1", "click Редактировать", "wait 0.5");
+        Assert.Equal(4, Regex.Matches(log, "Error: Network is unreachable").Count);
+        Assert.DoesNotContain("Exception", log);
+        Assert.StartsWith(shown, Player.Do("show"));
     }
 
     [Fact]

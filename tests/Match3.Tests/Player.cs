@@ -65,6 +65,23 @@ public static class Player
         return result;
     }
 
+    /// <summary>Runs each command as typed and returns what the game logged meanwhile.</summary>
+    public static string Log(params string[] commands)
+    {
+        TextWriter error = Console.Error;
+        var log = new StringWriter();
+        Console.SetError(log);
+        try
+        {
+            Do(commands);
+        }
+        finally
+        {
+            Console.SetError(error);
+        }
+        return log.ToString();
+    }
+
     /// <summary>A first start on a fresh folder: the consent accepted, the main menu shown.</summary>
     public static string Menu(string dataFolder = null)
     {
