@@ -80,15 +80,14 @@ public class MainMenuController : MonoBehaviour
         SimpleEvents.UnregisterEventReceiver("OnNewAchievementShown", this);
         SimpleEvents.UnregisterEventReceiver("OnBonusReceived", this);
         SimpleEvents.UnregisterEventReceiver("OnAdsShown", this);
-        // Unregistered here as well, because Start may have registered it when no pets were owned
-        // yet.
-        SimpleEvents.UnregisterEventReceiver("OnPetBought", this);
 
         StopAllCoroutines();
-        // StopAllCoroutines does not clear stored handles. Clearing this one keeps
-        // RefreshGetFreeCrystalsButton from stopping a dead coroutine. The money handles are not
-        // cleared, so after re-enabling, Update will not restart those animations.
+        // StopAllCoroutines does not clear stored handles. Clearing them keeps
+        // RefreshGetFreeCrystalsButton from stopping a dead coroutine, and lets Update restart
+        // the money animations after re-enabling.
         refreshGetFreeCrystalsButtonCo = null;
+        refreshSilverCo = null;
+        refreshCrystalsCo = null;
     }
 
     void Awake()
@@ -110,6 +109,8 @@ public class MainMenuController : MonoBehaviour
 
     void OnDestroy()
     {
+        // Unregistered here, because Start may have registered it when no pets were owned yet.
+        SimpleEvents.UnregisterEventReceiver("OnPetBought", this);
         instance = null;
     }
 

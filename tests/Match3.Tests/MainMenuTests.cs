@@ -36,6 +36,21 @@ public class MainMenuTests
     }
 
     [Fact]
+    public void AMenuDisabledAndEnabledAgainCountsTheMoneyAndShowsTheLaserForTheFirstPet()
+    {
+        Player.Menu();
+        MainMenuController menu = MainMenuController.instance;
+        GameData.instance.silverMoney += 50;
+        Host.Frame();
+        menu.enabled = false;
+        menu.enabled = true;
+        string screen = Player.Do("wait 1", "show");
+        Assert.Contains("Silver: 1050", screen);
+        Assert.DoesNotContain("LaserToggle", screen);
+        Assert.Contains("<LaserToggle: off>", Player.Buy("AnimalsTab", 1));
+    }
+
+    [Fact]
     public void F8AsksToStartAgainFromTheFirstLevelYesDoesNoKeeps()
     {
         Player.MenuAtLevel(1);
