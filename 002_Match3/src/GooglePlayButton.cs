@@ -7,8 +7,7 @@ public class GooglePlayButton : MonoBehaviour
     bool waitingResponse;
     
     /// <summary>
-    /// The listener is added on every enable but never removed on disable, so enabling the button
-    /// again adds OnClick once more.
+    /// The listener is added on every enable and removed on disable.
     /// </summary>
     void OnEnable()
     {
@@ -23,6 +22,7 @@ public class GooglePlayButton : MonoBehaviour
     void OnDisable()
     {
         GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
+        button.onClick.RemoveListener(OnClick);
     }
 
     void OnClick()

@@ -203,9 +203,8 @@ namespace Match3
                         LevelCell b = a.cells[i, j];
                         if ((bool)b && (bool)b.levelObject && !b.firstLocker && !b.levelObject.IsBusy)
                         {
-                            // Delay is computed from the cell's own coordinates, so c is always 0
-                            // and all hits fire at once.
-                            float c = new Vector2(i - b.x, j - b.y).magnitude;
+                            // Hits spread out from the cell where the swap landed.
+                            float c = new Vector2(i - toCell.x, j - toCell.y).magnitude;
                             b.OnHit((c * 0.1f));
                         }
                     }

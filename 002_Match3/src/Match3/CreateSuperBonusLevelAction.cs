@@ -22,7 +22,7 @@ namespace Match3
             // callback.
             effect = FlyEffect.CreateFlyEffect(Resources.Load<GameObject>("Effects/SuperBonusFlyEffect"), b, cell._transform.position, () =>
             {
-                cell.lockTimer = 0;
+                cell.lockTimer = 0.25f;
                 effect = null;
                 if (cell.levelObject)
                 {

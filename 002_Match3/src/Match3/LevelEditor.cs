@@ -506,6 +506,9 @@ namespace Match3
         /// </summary>
         public IEnumerator UpdatePreview()
         {
+            // A level opened by index has no server level to take the preview.
+            if (serverLevel == null)
+                yield break;
             yield return new WaitForEndOfFrame();
             string previewData = CreatePreview();
             StartCoroutine(ServerDataAPI.SavePreview(
@@ -862,7 +865,9 @@ namespace Match3
         /// </summary>
         void OnCountFoodChanged(string newValue)
         {
-            int intValue = Int32.Parse(newValue);
+            int intValue = 0;
+            // Text that does not parse counts as 0.
+            Int32.TryParse(newValue, out intValue);
             if (intValue == 0)
             {
                 level.levelData.levelTargets = level.levelData.levelTargets.Where(t => t.type != LevelTargetType.Food).ToList();

@@ -448,7 +448,7 @@ namespace Match3
                                     // Only one bounce per landing: after a bounce, or when landing
                                     // on a piece that is still settling or falling, the piece
                                     // stops.
-                                    if (_isBounced || (bottomCell && bottomCell.levelObject && (bottomCell.levelObject.lastStateChangeTime < 0.15f || bottomCell.levelObject.State == LevelObjectState.Falling)))
+                                    if (_isBounced || (bottomCell && bottomCell.levelObject && (level.time - bottomCell.levelObject.lastStateChangeTime < 0.15f || bottomCell.levelObject.State == LevelObjectState.Falling)))
                                     {
                                         SetState(LevelObjectState.Idle);
                                     }

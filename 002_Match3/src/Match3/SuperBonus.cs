@@ -41,7 +41,7 @@ namespace Match3
 				// Pieces that are under a first locker or busy are skipped.
 				if (actionCell.firstLocker) continue;
 				if (actionCell.levelObject.IsBusy) continue;
-				float distance = new Vector2(x - actionCell.x, y - actionCell.y).magnitude;
+				float distance = new Vector2(x - cell.x, y - cell.y).magnitude;
 				// Locks the cell for one second so it stays put while the effect is flying.
 				actionCell.lockTimer = 1;
 				var fe = FlyEffect.CreateFlyEffect(Resources.Load<GameObject>("Effects/AddSuperBonusFlyEffect"), 
