@@ -34,6 +34,9 @@ public class LevelView : MonoBehaviour
 			StartCoroutine(ServerDataAPI.GetPreview(serverLevelInfo.id,
 				delegate(Hashtable answer)
 				{
+					// A failed request or an error answer leaves the preview as it is.
+					if (answer == null || !answer.ContainsKey("response"))
+						return;
 					string previewData = answer.GetHashtable("response").GetString("data");
 					// An empty or missing data string leaves the cache untouched, so the preview
 					// is requested again next time this view starts.

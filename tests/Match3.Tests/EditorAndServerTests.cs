@@ -63,16 +63,37 @@ public class EditorAndServerTests
         Assert.Contains("  B  ", shown);
     }
 
+    /// <summary>Answers through the level server, but the network drops the requests of the methods.</summary>
+    static void Drop(params string[] methods)
+    {
+        var server = new LevelServer(Application.persistentDataPath, Path.Combine(System.AppContext.BaseDirectory, "users.json"));
+        Host.RegisterWebHandler("api.example", (url, form) => methods.Contains(form["method"]) ? throw new IOException("Network is unreachable") : server.Handle(url, form));
+    }
+
     [Fact]
     public void WithTheNetworkDownTheListStaysAndNothingOpens()
     {
-        string shown = Login("editor-code");
-        Host.RegisterWebHandler("api.example", (url, form) => throw new IOException("Network is unreachable"));
-        string log = Player.Log("click Reload", "wait 0.5", "click CreateLevel", "click Да", "wait 0.5",
+        Player.Start("startup");
+        Drop("get_level_preview");
+        string log = Player.Log("type Code editor-code", "click Login", "wait 0.5");
+        Assert.Equal(6, Regex.Matches(log, "Error: Network is unreachable").Count);
+        string shown = Player.Do("show");
+        Assert.Contains("[LevelView#6]", shown);
+
+        Drop("get_levels", "create_level", "get_level_data");
+        log += Player.Log("click Reload", "wait 0.5", "click CreateLevel", "click Да", "wait 0.5",
             "click LevelView#1", "click Играть", "wait 0.5", "click LevelView#1", "click Редактировать", "wait 0.5");
-        Assert.Equal(4, Regex.Matches(log, "Error: Network is unreachable").Count);
-        Assert.DoesNotContain("Exception", log);
+        Assert.Equal(10, Regex.Matches(log, "Error: Network is unreachable").Count);
         Assert.StartsWith(shown, Player.Do("show"));
+
+        // The editor keeps the level it could not save.
+        Drop();
+        Edit(6);
+        Drop("save_level");
+        log += Player.Log("click ObjectsMode", "click EditorItemButton#9", "tap 3 0", "click Save", "wait 0.5");
+        Assert.StartsWith("Editing level 1, version 1", Level());
+        Assert.Equal(11, Regex.Matches(log, "Error: Network is unreachable").Count);
+        Assert.DoesNotContain("Exception", log);
     }
 
     [Fact]

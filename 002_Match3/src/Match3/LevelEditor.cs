@@ -490,7 +490,7 @@ namespace Match3
                     StartCoroutine(ServerDataAPI.SaveLevel(serverLevel.level_id, jsonData, preview,
                         (answer) =>
                         {
-                            if (answer.ContainsKey("response"))
+                            if (answer != null && answer.ContainsKey("response"))
                             {
                                 serverLevel = new ServerLevelInfo();
                                 JSONExtender.LoadInto(JSONExtender.GetHashtable(answer, "response"), serverLevel);
