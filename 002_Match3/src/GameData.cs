@@ -754,6 +754,8 @@ public class GameData : MonoBehaviour
             try
             {
                 playerPrefsDataBytes = Convert.FromBase64String(PlayerPrefs.GetString(PPSaveKey));
+                // A copy that does not decode is dropped here, before it is compared with the cloud.
+                playerPrefsDataBytes.GetObject<Dictionary<byte, object>>();
             }
             catch (Exception ex)
             {

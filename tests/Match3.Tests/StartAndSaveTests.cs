@@ -88,6 +88,12 @@ public class StartAndSaveTests
     {
         string folder = Player.Menu();
         Player.Buy("InteriorsTab", 1);
+        // A local copy that does not decode gives way to the cloud's.
+        PlayerPrefs.SetString("PM3_Save", Convert.ToBase64String(new byte[] { 255, 1, 2, 3 }));
+        Player.Start("loader", folder);
+        Assert.Contains("Header: Read From Prefs", Player.Do("wait 1", "show"));
+        Assert.Equal(900, GameData.instance.silverMoney);
+
         Directory.Delete(Path.Combine(folder, "Snapshots"), true);
         File.WriteAllBytes(Path.Combine(folder, "save.dat"), new byte[] { 255, 1, 2, 3 });
         Player.Start("loader", folder);
