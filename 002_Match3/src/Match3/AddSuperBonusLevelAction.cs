@@ -11,11 +11,11 @@ namespace Match3
         FlyEffect _effect;
         public AddSuperBonusLevelAction(Level level, LevelCell cell, float superBonusAdd)
         {
-            Vector3[] a = new Vector3[4];
-            level.superBonusProgress.GetComponentInChildren<RectTransform>().GetWorldCorners(a);
+            Vector3[] corners = new Vector3[4];
+            level.superBonusProgress.GetComponentInChildren<RectTransform>().GetWorldCorners(corners);
             // Midpoint of the bottom-left and top-right world corners, i.e. the centre of the
             // meter's rect.
-            Vector3 targetPos = (a[0] + a[2]) * 0.5f;
+            Vector3 targetPos = (corners[0] + corners[2]) * 0.5f;
             _effect = FlyEffect.CreateFlyEffect(Resources.Load<GameObject>("Effects/AddSuperBonusFlyEffect"), cell._transform.position, targetPos, () =>
             {
                 _effect = null;

@@ -73,8 +73,8 @@ namespace Match3
                 }
                 if (boomEffect)
                 {
-                    GameObject b = GameObject.Instantiate(boomEffect, _transform.position, Quaternion.identity) as GameObject;
-                    b.transform.localScale = new Vector3(boomEffectScale, boomEffectScale);
+                    GameObject effect = GameObject.Instantiate(boomEffect, _transform.position, Quaternion.identity);
+                    effect.transform.localScale = new Vector3(boomEffectScale, boomEffectScale);
                 }
                 if (boomEffectClip)
                 {

@@ -20,19 +20,19 @@ namespace Match3
         {
             // A fan may have moved the locker since Init: its cell is the one that holds it now.
             _cell = Level.instance.cells.Cast<LevelCell>().FirstOrDefault(c => c && (c.firstLocker == this || c.secondLocker == this)) ?? _cell;
-            CellLocker a = null;
+            CellLocker replacement = null;
             if (replaceTo)
             {
-                a = Instantiate(replaceTo, transform.position, Quaternion.identity).GetComponent<CellLocker>();
-                a.Init(_cell);
+                replacement = Instantiate(replaceTo, transform.position, Quaternion.identity).GetComponent<CellLocker>();
+                replacement.Init(_cell);
             }
             if (_cell.firstLocker == this)
             {
-                _cell.firstLocker = a;
+                _cell.firstLocker = replacement;
             }
             if (_cell.secondLocker == this)
             {
-                _cell.secondLocker = a;
+                _cell.secondLocker = replacement;
             }
             base.DestroyLocker(effect);
         }

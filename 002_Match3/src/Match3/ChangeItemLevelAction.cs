@@ -114,43 +114,43 @@ namespace Match3
         internal static ChangeItemLevelAction CreateChangeWithAction(LevelCell fromCell, LevelCell toCell, LevelObject.LevelObjectState state = LevelObject.LevelObjectState.ChangingIn)
         {
             Level.instance.PlaySound(Level.instance.levelAudios.change, 1);
-            ChangeItemLevelAction a = new ChangeItemLevelAction();
-            a.fromCell = fromCell;
-            a.toCell = toCell;
-            a.fromCellLO = fromCell.levelObject;
+            ChangeItemLevelAction action = new ChangeItemLevelAction();
+            action.fromCell = fromCell;
+            action.toCell = toCell;
+            action.fromCellLO = fromCell.levelObject;
             // -1 is stored when the cell is empty.
-            a.fromMatchId = (bool)fromCell.levelObject ? fromCell.levelObject.matchId : -1;
-            a.toCellLO = toCell.levelObject;
-            a.toMatchId = (bool)toCell.levelObject ? toCell.levelObject.matchId : -1;
-            a.fromCellLOExists = a.fromCellLO != null;
-            a.toCellLOExists = a.toCellLO != null;
-            if (a.toCellLO != null)
+            action.fromMatchId = fromCell.levelObject ? fromCell.levelObject.matchId : -1;
+            action.toCellLO = toCell.levelObject;
+            action.toMatchId = toCell.levelObject ? toCell.levelObject.matchId : -1;
+            action.fromCellLOExists = action.fromCellLO != null;
+            action.toCellLOExists = action.toCellLO != null;
+            if (action.toCellLO != null)
             {
-                a.toCellLO.previousCell = toCell;
-                a.toCellLO.cell = fromCell;
-                fromCell.levelObject = a.toCellLO;
-                a.toCellLO.SetState(state);
+                action.toCellLO.previousCell = toCell;
+                action.toCellLO.cell = fromCell;
+                fromCell.levelObject = action.toCellLO;
+                action.toCellLO.SetState(state);
             }
             else
             {
-                fromCell.levelObject = a.toCellLO;
+                fromCell.levelObject = action.toCellLO;
             }
             // fromCell must hold a piece here; an empty fromCell would throw.
-            a.fromCellLO.previousCell = fromCell;
-            a.fromCellLO.cell = toCell;
-            toCell.levelObject = a.fromCellLO;
-            a.fromCellLO.SetState(state);
+            action.fromCellLO.previousCell = fromCell;
+            action.fromCellLO.cell = toCell;
+            toCell.levelObject = action.fromCellLO;
+            action.fromCellLO.SetState(state);
             // Only the forward swap attaches this action to the pieces, so their callbacks reach
             // OnStay. The return swap stays unattached and is never completed through Process.
             if (state == LevelObject.LevelObjectState.ChangingIn)
             {
-                a.fromCellLO.action = a;
-                if ((bool)a.toCellLO)
+                action.fromCellLO.action = action;
+                if (action.toCellLO)
                 {
-                    a.toCellLO.action = a;
+                    action.toCellLO.action = action;
                 }
             }
-            return a;
+            return action;
         }
 
         /// <summary>
@@ -165,11 +165,11 @@ namespace Match3
                 return;
             }
             _state = State.Staying;
-            if ((bool)fromCellLO)
+            if (fromCellLO)
             {
                 if (fromCellLO.IsStayAndWaiting || fromCellLO.State == LevelObject.LevelObjectState.Destroying)
                 {
-                    if ((bool)toCellLO)
+                    if (toCellLO)
                     {
                         if (toCellLO.State == LevelObject.LevelObjectState.ChangingIn || toCellLO.State == LevelObject.LevelObjectState.Idle)
                         {
@@ -178,11 +178,11 @@ namespace Match3
                     }
                 }
             }
-            if ((bool)toCellLO)
+            if (toCellLO)
             {
                 if (toCellLO.IsStayAndWaiting || toCellLO.State == LevelObject.LevelObjectState.Destroying)
                 {
-                    if ((bool)fromCellLO)
+                    if (fromCellLO)
                     {
                         if (fromCellLO.State == LevelObject.LevelObjectState.ChangingIn || fromCellLO.State == LevelObject.LevelObjectState.Idle)
                         {
@@ -194,18 +194,18 @@ namespace Match3
             // Two super bonuses swapped together hit every free piece on the 12x9 board.
             if (isDounbleSuperBonus)
             {
-                Level a = Level.instance;
+                Level level = Level.instance;
                 Level.stats.super_bonuses_double_exploded++;
-                for (int i = 0; i < 12; i++)
+                for (int i = 0; i < Level.width; i++)
                 {
-                    for (int j = 0; j < 9; j++)
+                    for (int j = 0; j < Level.height; j++)
                     {
-                        LevelCell b = a.cells[i, j];
-                        if ((bool)b && (bool)b.levelObject && !b.firstLocker && !b.levelObject.IsBusy)
+                        LevelCell cell = level.cells[i, j];
+                        if (cell && cell.levelObject && !cell.firstLocker && !cell.levelObject.IsBusy)
                         {
                             // Hits spread out from the cell where the swap landed.
-                            float c = new Vector2(i - toCell.x, j - toCell.y).magnitude;
-                            b.OnHit((c * 0.1f));
+                            float distance = new Vector2(i - toCell.x, j - toCell.y).magnitude;
+                            cell.OnHit(distance * 0.1f);
                         }
                     }
                 }

@@ -14,13 +14,13 @@ namespace Match3
         public CreateSuperBonusLevelAction(Level level)
         {
             this.level = level;
-            Vector3[] a = new Vector3[4];
-            level.superBonusProgress.GetComponentInChildren<RectTransform>().GetWorldCorners(a);
-            Vector3 b = (a[0] + a[2]) * 0.5f;
+            Vector3[] corners = new Vector3[4];
+            level.superBonusProgress.GetComponentInChildren<RectTransform>().GetWorldCorners(corners);
+            Vector3 startPos = (corners[0] + corners[2]) * 0.5f;
             cell = level.GetCellForBonus();
             // The cell is picked once at construction, and the same cell is used in the landing
             // callback.
-            effect = FlyEffect.CreateFlyEffect(Resources.Load<GameObject>("Effects/SuperBonusFlyEffect"), b, cell._transform.position, () =>
+            effect = FlyEffect.CreateFlyEffect(Resources.Load<GameObject>("Effects/SuperBonusFlyEffect"), startPos, cell._transform.position, () =>
             {
                 cell.lockTimer = 0.25f;
                 effect = null;
@@ -28,9 +28,8 @@ namespace Match3
                 {
                     cell.levelObject.SetState(LevelObject.LevelObjectState.Destroying);
                 }
-                // Index 14 is the prefab this action creates, passed with createFromCellData
-                // false.
-                cell.CreateLevelObject(level.levelObjects[14].gameObject, false);
+                // The super bonus prefab, passed with createFromCellData false.
+                cell.CreateLevelObject(level.levelObjects[Level.superBonusId].gameObject, false);
                 cell.levelObject.PlayAnimation("appear_instantiate");
             });
             if (!level.levelCompleted)

@@ -38,15 +38,15 @@ namespace Match3
                     FansController.instance.fans[i].InitWork();
                 }
             }
-            bool a = false;
+            bool anyWorks = false;
             for (int i = 0; i < FansController.instance.fans.Count; i++)
             {
                 if (FansController.instance.fans[i].isWorks)
                 {
-                    a = true;
+                    anyWorks = true;
                 }
             }
-            if (!a)
+            if (!anyWorks)
             {
                 Level.instance.inputLockers.Remove(this);
                 SimpleEvents.Raise("OnFansEnableEnded");
@@ -58,9 +58,9 @@ namespace Match3
         internal static EnableFansLevelAction CreateEnableFansAction()
         {
             Level.instance.PlaySound(Level.instance.levelAudios.enableFans, 1);
-            EnableFansLevelAction a = new EnableFansLevelAction();
-            Level.instance.inputLockers.Add(a);
-            return a;
+            EnableFansLevelAction action = new EnableFansLevelAction();
+            Level.instance.inputLockers.Add(action);
+            return action;
         }
     }
 }

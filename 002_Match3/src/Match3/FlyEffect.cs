@@ -29,12 +29,12 @@ namespace Match3
         /// </summary>
         public static FlyEffect CreateFlyEffect(GameObject prefab, Vector3 from, Vector3 to, Action onEndAction, float time = 1, Action<FlyEffect, float> onUpdate = null)
         {
-            FlyEffect a = Instantiate(prefab, from, Quaternion.identity).GetComponent<FlyEffect>();
-            a.points.Add(to);
-            a.onEndAction = onEndAction;
-            a._time = time;
-            a._onUpdate = onUpdate;
-            return a;
+            FlyEffect effect = Instantiate(prefab, from, Quaternion.identity).GetComponent<FlyEffect>();
+            effect.points.Add(to);
+            effect.onEndAction = onEndAction;
+            effect._time = time;
+            effect._onUpdate = onUpdate;
+            return effect;
         }
 
         public static Vector3 Bezier(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, float t)

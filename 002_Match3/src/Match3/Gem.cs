@@ -23,8 +23,8 @@ namespace Match3
 			// destruction.
 			if (replaceTo > 0) {
 				SetState(LevelObjectState.Destroying);
-				var o = cell.CreateLevelObject(level.levelObjects[replaceTo].gameObject);
-				o.PlayAnimation("appear_instantiate", 0);
+				var replacement = cell.CreateLevelObject(level.levelObjects[replaceTo].gameObject);
+				replacement.PlayAnimation("appear_instantiate", 0);
 			}
 			else {
 				SetState(LevelObjectState.Destroying);

@@ -13,8 +13,8 @@ namespace Match3
 			base.OnLevelObjectHit(isMatch, delay);
 			// Unlike Gem, this does not enter Destroying when it is replaced.
 			if (replaceTo > 0) {
-				var o = cell.CreateLevelObject(level.levelObjects[replaceTo].gameObject);
-				o.PlayAnimation("appear_instantiate", 0);
+				var replacement = cell.CreateLevelObject(level.levelObjects[replaceTo].gameObject);
+				replacement.PlayAnimation("appear_instantiate", 0);
 			}
 			else {
 				SetState(LevelObjectState.Destroying);

@@ -33,7 +33,7 @@ namespace Match3
 
         public const int width = 12;
         public const int height = 9;
-        const int superBonusId = 14;
+        internal const int superBonusId = 14;
 
         public static Level instance;
 
@@ -323,10 +323,10 @@ namespace Match3
         public void LoadLevel(int levelIndex)
         {
             LevelData data = new LevelData();
-            TextAsset a = Resources.Load<TextAsset>("Levels/" + levelIndex.ToString("0000"));
-            if (a)
+            TextAsset asset = Resources.Load<TextAsset>("Levels/" + levelIndex.ToString("0000"));
+            if (asset)
             {
-                JSONExtender.LoadInto((Hashtable)JSON.JsonDecode(a.text), data);
+                JSONExtender.LoadInto((Hashtable)JSON.JsonDecode(asset.text), data);
             }
             LoadLevel(data);
         }
@@ -463,10 +463,10 @@ namespace Match3
         /// </summary>
         public void UpdateLevelCellCast(Vector3 mousePosition)
         {
-            Vector3 a = levelCamera.WorldToScreenPoint(Vector3.zero);
-            Vector3 b = levelCamera.WorldToScreenPoint(new Vector3(cellSize, cellSize));
-            _mouseX = (mousePosition.x - a.x) / (b.x - a.x);
-            _mouseY = (mousePosition.y - a.y) / (b.y - a.y);
+            Vector3 zero = levelCamera.WorldToScreenPoint(Vector3.zero);
+            Vector3 one = levelCamera.WorldToScreenPoint(new Vector3(cellSize, cellSize));
+            _mouseX = (mousePosition.x - zero.x) / (one.x - zero.x);
+            _mouseY = (mousePosition.y - zero.y) / (one.y - zero.y);
             x = Mathf.RoundToInt(_mouseX);
             y = Mathf.RoundToInt(_mouseY);
             isValidCoords = IsValidCoords(x, y);
@@ -668,49 +668,49 @@ namespace Match3
             {
                 for (int i = 0; i < width; i++)
                 {
-                    LevelCellActionInfo a = cellsActions[i, j];
+                    LevelCellActionInfo action = cellsActions[i, j];
                     LevelCell c = cells[i, j];
                     if (c)
                     {
-                        if (a.match)
+                        if (action.match)
                         {
-                            c.OnMatch(a.distanceToMatchOrigin * 0.1f);
+                            c.OnMatch(action.distanceToMatchOrigin * 0.1f);
                         }
-                        else if (a.hit)
+                        else if (action.hit)
                         {
-                            c.OnHit(a.distanceToHitOrigin * 0.1f);
+                            c.OnHit(action.distanceToHitOrigin * 0.1f);
                         }
-                        else if (a.nearMatch)
+                        else if (action.nearMatch)
                         {
                             c.OnNearMatch();
                         }
-                        if (a.createBonus && !c.levelObject && !c.hasLocker)
+                        if (action.createBonus && !c.levelObject && !c.hasLocker)
                         {
-                            CreateBonus(c, a.bonusId);
+                            CreateBonus(c, action.bonusId);
                         }
-                        if (a.lockTime > 0)
+                        if (action.lockTime > 0)
                         {
-                            c.lockTimer = Mathf.Max(c.lockTimer, a.lockTime);
-                            a.lockTime = 0;
+                            c.lockTimer = Mathf.Max(c.lockTimer, action.lockTime);
+                            action.lockTime = 0;
                         }
                     }
-                    a.Clear();
+                    action.Clear();
                 }
             }
         }
 
         void CreateBonus(LevelCell c, int id)
         {
-            LevelObject b = c.CreateLevelObject(levelObjects[id].gameObject, false);
-            b.PlayAnimation("appear_instantiate");
+            LevelObject bonus = c.CreateLevelObject(levelObjects[id].gameObject, false);
+            bonus.PlayAnimation("appear_instantiate");
             if (!levelCompleted)
             {
                 stats.bonuses_created++;
             }
             // The bomb tutorial points at the first bomb made; clearing the id sends it only once.
-            if (bombTutorial != TutorialID.None && b is Bomb)
+            if (bombTutorial != TutorialID.None && bonus is Bomb)
             {
-                SimpleEvents.Raise("TutorialEvent", new TutorialEventCellInfo { id = bombTutorial, targetObject = b });
+                SimpleEvents.Raise("TutorialEvent", new TutorialEventCellInfo { id = bombTutorial, targetObject = bonus });
                 bombTutorial = TutorialID.None;
             }
         }
@@ -897,15 +897,15 @@ namespace Match3
 
         LevelCell RandomGemCell()
         {
-            List<LevelCell> a = new List<LevelCell>();
+            List<LevelCell> gemCells = new List<LevelCell>();
             foreach (LevelCell c in cells)
             {
                 if (c && c.levelObject is Gem && !c.levelObject.IsBusy && !c.levelObject.locker && !c.hasLockerOrLockedByTime)
                 {
-                    a.Add(c);
+                    gemCells.Add(c);
                 }
             }
-            return a.Count > 0 ? a[Random.Range(0, a.Count)] : null;
+            return gemCells.Count > 0 ? gemCells[Random.Range(0, gemCells.Count)] : null;
         }
 
         public LevelCell GetCellForBonus()
@@ -916,17 +916,17 @@ namespace Match3
 
         public Dictionary<int, int> GetCountByMatchId()
         {
-            Dictionary<int, int> a = new Dictionary<int, int>();
+            Dictionary<int, int> counts = new Dictionary<int, int>();
             foreach (LevelCell c in cells)
             {
                 if (c && c.levelObject && c.levelObject.matchId > 0)
                 {
                     int n;
-                    a.TryGetValue(c.levelObject.matchId, out n);
-                    a[c.levelObject.matchId] = n + 1;
+                    counts.TryGetValue(c.levelObject.matchId, out n);
+                    counts[c.levelObject.matchId] = n + 1;
                 }
             }
-            return a;
+            return counts;
         }
 
         /// <summary>
@@ -935,9 +935,9 @@ namespace Match3
         /// </summary>
         int RandomId(bool gemsOnly)
         {
-            List<LevelData.SpawnInfo> a = levelData.spawningInfo.Where(s => !gemsOnly || levelObjects[s.levelObjectId] is Gem).ToList();
-            int r = Random.Range(0, a.Sum(s => s.probability));
-            foreach (LevelData.SpawnInfo s in a)
+            List<LevelData.SpawnInfo> spawns = levelData.spawningInfo.Where(s => !gemsOnly || levelObjects[s.levelObjectId] is Gem).ToList();
+            int r = Random.Range(0, spawns.Sum(s => s.probability));
+            foreach (LevelData.SpawnInfo s in spawns)
             {
                 r -= s.probability;
                 if (r < 0)
@@ -964,15 +964,15 @@ namespace Match3
             Stack<GameObject> pool;
             if (_cache.TryGetValue(prefab, out pool) && pool.Count > 0)
             {
-                GameObject a = pool.Pop();
-                a.transform.position = position;
-                a.transform.rotation = rotation;
-                a.SetActive(true);
-                return a;
+                GameObject pooled = pool.Pop();
+                pooled.transform.position = position;
+                pooled.transform.rotation = rotation;
+                pooled.SetActive(true);
+                return pooled;
             }
-            GameObject b = Instantiate(prefab, position, rotation);
-            b.GetComponent<ICacheable>().prefabSource = prefab;
-            return b;
+            GameObject created = Instantiate(prefab, position, rotation);
+            created.GetComponent<ICacheable>().prefabSource = prefab;
+            return created;
         }
 
         /// <summary>
@@ -987,18 +987,18 @@ namespace Match3
                 FansController.instance.fans.Remove(fan);
             }
             obj.Reset();
-            GameObject a = ((Component)obj).gameObject;
+            GameObject go = ((Component)obj).gameObject;
             if (!obj.prefabSource)
             {
-                Destroy(a);
+                Destroy(go);
                 return;
             }
-            a.SetActive(false);
+            go.SetActive(false);
             if (!_cache.ContainsKey(obj.prefabSource))
             {
                 _cache[obj.prefabSource] = new Stack<GameObject>();
             }
-            _cache[obj.prefabSource].Push(a);
+            _cache[obj.prefabSource].Push(go);
         }
 
         public void OnCellLocked(LevelCell cell)

@@ -48,9 +48,9 @@ namespace Match3
             }
             set
             {
-                float a = _lockTimer;
+                float oldValue = _lockTimer;
                 _lockTimer = value;
-                if (a > 0)
+                if (oldValue > 0)
                 {
                     if (_lockTimer <= 0 && _level)
                     {
@@ -186,8 +186,8 @@ namespace Match3
             try
             {
                 DestroyLevelObject();
-                GameObject a = _level.GetFromCache(_level.levelObjects[id].gameObject, transform.position, Quaternion.identity);
-                levelObject = a.GetComponent<LevelObject>();
+                GameObject go = _level.GetFromCache(_level.levelObjects[id].gameObject, transform.position, Quaternion.identity);
+                levelObject = go.GetComponent<LevelObject>();
                 levelObject.Init(_level, this, true);
                 levelObject.SetState(LevelObject.LevelObjectState.Idle);
                 return levelObject;
@@ -208,8 +208,8 @@ namespace Match3
         public LevelObject CreateLevelObject(GameObject prefab, bool createFromCellData = true)
         {
             DestroyLevelObject();
-            GameObject a = _level.GetFromCache(prefab, transform.position, Quaternion.identity);
-            levelObject = a.GetComponent<LevelObject>();
+            GameObject go = _level.GetFromCache(prefab, transform.position, Quaternion.identity);
+            levelObject = go.GetComponent<LevelObject>();
             levelObject.Init(_level, this, createFromCellData);
             return levelObject;
         }
@@ -238,13 +238,13 @@ namespace Match3
         /// </summary>
         private void HitPlate(float delay = 0)
         {
-            bool a = countPlates > 0;
+            bool hadPlate = countPlates > 0;
             if (countPlates > 0)
             {
                 countPlates--;
             }
             CreatePlate(countPlates, true);
-            if (a)
+            if (hadPlate)
             {
                 _level.OnHitPlate(this);
             }
@@ -291,11 +291,11 @@ namespace Match3
             DestroyLevelObject();
             if (data.levelObjectId >= 0)
             {
-                LevelObject a = _level.levelObjects[data.levelObjectId];
-                GameObject b = Instantiate(a.gameObject, transform.position, Quaternion.identity);
-                b.name = "LO " + data.levelObjectId + " [" + x + ", " + y + "]";
-                levelObject = b.GetComponent<LevelObject>();
-                levelObject.prefabSource = a.gameObject;
+                LevelObject prefab = _level.levelObjects[data.levelObjectId];
+                GameObject go = Instantiate(prefab.gameObject, transform.position, Quaternion.identity);
+                go.name = "LO " + data.levelObjectId + " [" + x + ", " + y + "]";
+                levelObject = go.GetComponent<LevelObject>();
+                levelObject.prefabSource = prefab.gameObject;
                 levelObject.Init(_level, this, true);
                 if (levelObject._animator)
                 {
@@ -319,8 +319,8 @@ namespace Match3
         {
             if (data.firstLockerId >= 0)
             {
-                GameObject a = (GameObject)Instantiate(_level.cellLockers[data.firstLockerId], transform.position, Quaternion.identity);
-                firstLocker = a.GetComponent<CellLocker>();
+                GameObject locker = Instantiate(_level.cellLockers[data.firstLockerId], transform.position, Quaternion.identity);
+                firstLocker = locker.GetComponent<CellLocker>();
                 firstLocker.Init(this);
             }
         }
@@ -334,32 +334,31 @@ namespace Match3
         {
             if (y > 0)
             {
-                LevelCell a = _level.cells[x, y - 1];
-                a = CheckChangingCell((a != null && a.IsEmpty) ? a : null);
-                if (a != null)
+                LevelCell cell = _level.cells[x, y - 1];
+                cell = CheckChangingCell((cell != null && cell.IsEmpty) ? cell : null);
+                if (cell != null)
                 {
-                    return a;
+                    return cell;
                 }
-                int c = UnityEngine.Random.Range(0, 2);
-                int cx = x + dx[c];
-                // 12 is the board width; 9 is used as the height elsewhere.
-                if (cx >= 0 && cx < 12)
+                int side = UnityEngine.Random.Range(0, 2);
+                int cx = x + dx[side];
+                if (cx >= 0 && cx < Level.width)
                 {
-                    a = _level.cells[cx, y - 1];
-                    a = CheckChangingCell((a != null && a.IsEmpty) ? a : null);
-                    if (a != null && !a.AnyCanFallFromTop())
+                    cell = _level.cells[cx, y - 1];
+                    cell = CheckChangingCell((cell != null && cell.IsEmpty) ? cell : null);
+                    if (cell != null && !cell.AnyCanFallFromTop())
                     {
-                        return a;
+                        return cell;
                     }
                 }
-                cx = x + dx[1 - c];
-                if (cx >= 0 && cx < 12)
+                cx = x + dx[1 - side];
+                if (cx >= 0 && cx < Level.width)
                 {
-                    a = _level.cells[cx, y - 1];
-                    a = CheckChangingCell((a != null && a.IsEmpty) ? a : null);
-                    if (a != null && !a.AnyCanFallFromTop())
+                    cell = _level.cells[cx, y - 1];
+                    cell = CheckChangingCell((cell != null && cell.IsEmpty) ? cell : null);
+                    if (cell != null && !cell.AnyCanFallFromTop())
                     {
-                        return a;
+                        return cell;
                     }
                 }
             }
@@ -377,37 +376,37 @@ namespace Match3
             {
                 return null;
             }
-            LevelCell a = null;
+            LevelCell above = null;
             currentY = y + 1;
             // Any time-locked empty cell above blocks the column entirely.
-            while (currentY < 9)
+            while (currentY < Level.height)
             {
-                a = _level.cells[x, currentY];
-                if ((a == null || !a.IsEmpty))
+                above = _level.cells[x, currentY];
+                if ((above == null || !above.IsEmpty))
                 {
                     break;
                 }
-                if (a.isLockedByTime)
+                if (above.isLockedByTime)
                 {
                     return null;
                 }
                 currentY++;
             }
             currentYMax = currentY;
-            if (a)
+            if (above)
             {
-                if (a.isLockedByTime)
+                if (above.isLockedByTime)
                 {
                     return null;
                 }
-                if (!a.hasLocker)
+                if (!above.hasLocker)
                 {
-                    if (a.levelObject && a.levelObject.fallable)
+                    if (above.levelObject && above.levelObject.fallable)
                     {
-                        switch (a.levelObject.State)
+                        switch (above.levelObject.State)
                         {
                             case LevelObject.LevelObjectState.Idle:
-                                return a;
+                                return above;
                             // A piece that is already moving or spawning will arrive on its own,
                             // so no diagonal steal is attempted.
                             case LevelObject.LevelObjectState.Falling:
@@ -416,32 +415,32 @@ namespace Match3
                                 return null;
                         }
                     }
-                    else if (a.isSpawner)
+                    else if (above.isSpawner)
                     {
                         return null;
                     }
                 }
             }
-            // Clamp is needed because the scan can end at 9, one past the top row.
-            currentY = Mathf.Clamp(currentY, 0, 8);
+            // Clamp is needed because the scan can end one past the top row.
+            currentY = Mathf.Clamp(currentY, 0, Level.height - 1);
             while (currentY > y)
             {
-                int c = UnityEngine.Random.Range(0, 2);
+                int side = UnityEngine.Random.Range(0, 2);
                 for (int i = 0; i < 2; i++)
                 {
-                    int cxx = x + dx[c];
-                    c = 1 - c;
+                    int cxx = x + dx[side];
+                    side = 1 - side;
                     if (Level.IsValidCoords(cxx, currentY))
                     {
-                        LevelCell b = _level.cells[cxx, currentY];
-                        if (b && b.levelObject && b.levelObject.fallable && !b.hasLockerOrLockedByTime && b.levelObject.State == LevelObject.LevelObjectState.Idle)
+                        LevelCell neighbour = _level.cells[cxx, currentY];
+                        if (neighbour && neighbour.levelObject && neighbour.levelObject.fallable && !neighbour.hasLockerOrLockedByTime && neighbour.levelObject.State == LevelObject.LevelObjectState.Idle)
                         {
-                            LevelCell o = b.GetBottomCell();
-                            if (o && o.isLockedByTime)
+                            LevelCell below = neighbour.GetBottomCell();
+                            if (below && below.isLockedByTime)
                             {
                                 continue;
                             }
-                            return b;
+                            return neighbour;
                         }
                     }
                 }
@@ -458,14 +457,14 @@ namespace Match3
         {
             for (int i = 0; i < _level.currentLevelActions.Count; i++)
             {
-                ChangeItemLevelAction a = _level.currentLevelActions[i] as ChangeItemLevelAction;
-                if (a != null)
+                ChangeItemLevelAction change = _level.currentLevelActions[i] as ChangeItemLevelAction;
+                if (change != null)
                 {
-                    if (a.fromCell == levelCell)
+                    if (change.fromCell == levelCell)
                     {
                         return null;
                     }
-                    if (a.toCell == levelCell)
+                    if (change.toCell == levelCell)
                     {
                         return null;
                     }
@@ -481,25 +480,25 @@ namespace Match3
         /// </summary>
         bool AnyCanFallFromTop()
         {
-            for (int i = y; i < 9; i++)
+            for (int i = y; i < Level.height; i++)
             {
                 if (Level.IsValidCoords(x, i))
                 {
-                    LevelCell a = _level.cells[x, i];
-                    if (a == null || a.hasLockerOrLockedByTime)
+                    LevelCell cell = _level.cells[x, i];
+                    if (cell == null || cell.hasLockerOrLockedByTime)
                     {
                         return false;
                     }
-                    // portalFrom here refers to the cell where the search started, not to cell a.
-                    if (a.data.isSpawner || portalFrom)
+                    // portalFrom here refers to the cell where the search started, not to the cell being scanned.
+                    if (cell.data.isSpawner || portalFrom)
                     {
                         return true;
                     }
-                    if (a.levelObject == null)
+                    if (cell.levelObject == null)
                     {
                         continue;
                     }
-                    return a.levelObject.fallable;
+                    return cell.levelObject.fallable;
                 }
             }
             return false;
@@ -517,8 +516,8 @@ namespace Match3
         {
             if (data.secondLockerId >= 0)
             {
-                GameObject a = (GameObject)Instantiate(_level.secondCellLockers[data.secondLockerId], transform.position, Quaternion.identity);
-                secondLocker = a.GetComponent<CellLocker>();
+                GameObject locker = Instantiate(_level.secondCellLockers[data.secondLockerId], transform.position, Quaternion.identity);
+                secondLocker = locker.GetComponent<CellLocker>();
                 secondLocker.Init(this);
             }
         }
@@ -602,8 +601,8 @@ namespace Match3
                         }
                         else
                         {
-                            GameObject a = _level.GetFromCache(_level.GetNextRandomObject(this), transform.position + Vector3.up * _level.cellSize, Quaternion.identity);
-                            levelObject = a.GetComponent<LevelObject>();
+                            GameObject go = _level.GetFromCache(_level.GetNextRandomObject(this), transform.position + Vector3.up * _level.cellSize, Quaternion.identity);
+                            levelObject = go.GetComponent<LevelObject>();
                             levelObject.Init(_level, this, false);
                             levelObject.SetState(LevelObject.LevelObjectState.Spawning);
                             // Starts the new piece at half the speed of the piece falling just
@@ -621,14 +620,14 @@ namespace Match3
                 }
                 else if (!hasLockerOrLockedByTime && CheckChangingCell(this))
                 {
-                    LevelCell a = GetTopCellToFallFrom();
-                    if (a != null && a.levelObject && a.levelObject.State == LevelObject.LevelObjectState.Idle)
+                    LevelCell source = GetTopCellToFallFrom();
+                    if (source != null && source.levelObject && source.levelObject.State == LevelObject.LevelObjectState.Idle)
                     {
-                        LevelObject b = a.levelObject;
+                        LevelObject piece = source.levelObject;
                         // The piece is assigned to the cell just under its source, so it falls one
                         // row at a time.
-                        b.SetCell(_level.cells[x, a.y - 1]);
-                        b.SetState(LevelObject.LevelObjectState.Falling);
+                        piece.SetCell(_level.cells[x, source.y - 1]);
+                        piece.SetState(LevelObject.LevelObjectState.Falling);
                     }
                 }
             }
@@ -648,10 +647,10 @@ namespace Match3
         {
             if (Level.IsValidCoords(cx, cy))
             {
-                LevelCell a = _level.cells[cx, cy];
-                if (a != null)
+                LevelCell cell = _level.cells[cx, cy];
+                if (cell != null)
                 {
-                    a.nearMatch = true;
+                    cell.nearMatch = true;
                 }
             }
         }
@@ -755,9 +754,8 @@ namespace Match3
 
         public LevelCell GetBottomRightCell()
         {
-            if (y > 0 && x < 11)
+            if (y > 0 && x < Level.width - 1)
             {
-                // 11 is the last column of the 12-wide board.
                 return _level.cells[x + 1, y - 1];
             }
             return null;

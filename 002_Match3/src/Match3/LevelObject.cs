@@ -586,14 +586,14 @@ namespace Match3
                     }
                     PlayAnimation("destroy");
 				if (onBreakEffect) {
-					GameObject e = GameObject.Instantiate (onBreakEffect, _transform.position, Quaternion.identity) as GameObject;
-					Gem g = this as Gem;
-					if (g != null) {
+					GameObject effect = GameObject.Instantiate (onBreakEffect, _transform.position, Quaternion.identity);
+					Gem gem = this as Gem;
+					if (gem != null) {
 						// Only Gem pieces pass their colours to the break effect; other pieces
 						// spawn it with its default look.
-						e.SendMessage ("Play", new SpriteParticles.SpriteParticlesParameters() {
-							color1 = g.color1,
-							color2 = g.color2,
+						effect.SendMessage ("Play", new SpriteParticles.SpriteParticlesParameters() {
+							color1 = gem.color1,
+							color2 = gem.color2,
 						}, SendMessageOptions.DontRequireReceiver);
 					}
 				}
@@ -670,17 +670,17 @@ namespace Match3
 
         void ApplySpawnAlpha()
         {
-            float a = 1f;
+            float alpha = 1f;
             // Fade is 1 minus the squared-distance ratio; halfway gives 1 - 0.25 = 0.75, cubed to
             // about 0.42. When the start point equals the cell, delta is 0 and the ratio is not a
             // number.
             float delta = (cell._transform.position - _createPosition).sqrMagnitude;
             float deltaCurrent = (_transform.position - cell._transform.position).sqrMagnitude;
-            a = 1f - (deltaCurrent / delta);
+            alpha = 1f - (deltaCurrent / delta);
             switch (State)
             {
                 case LevelObjectState.GoIntoPortal:
-                    a = 1f - a;
+                    alpha = 1f - alpha;
                     break;
                 case LevelObjectState.GoFromPortal:
                     break;
@@ -690,19 +690,19 @@ namespace Match3
                     break;
             }
             // Negative values, from overshooting the start point, clamp to 0.
-            SetAlpha(SmoothAlpha(a > 0 ? a : 0));
+            SetAlpha(SmoothAlpha(alpha > 0 ? alpha : 0));
         }
 
         void ApplySpawnScale()
         {
-            float a = 1f;
+            float scale = 1f;
             float delta = (cell._transform.position - _createPosition).sqrMagnitude;
             float deltaCurrent = (_transform.position - cell._transform.position).sqrMagnitude;
-            a = 1f - (deltaCurrent / delta);
+            scale = 1f - (deltaCurrent / delta);
             switch (State)
             {
                 case LevelObjectState.GoIntoPortal:
-                    a = 1f - a;
+                    scale = 1f - scale;
                     break;
                 case LevelObjectState.GoFromPortal:
                     break;
@@ -711,7 +711,7 @@ namespace Match3
                 case LevelObjectState.SpawningResorting:
                     break;
             }
-            SetScale(SmoothAlpha(a > 0 ? a : 0));
+            SetScale(SmoothAlpha(scale > 0 ? scale : 0));
         }
 
         public override void SetAlpha(float alpha)

@@ -49,14 +49,14 @@ namespace Match3
 		public override void AddOne(object levelObject) {
 			LevelObject lo = (LevelObject) levelObject;
 			
-			var w = new Vector3[4];
-			GetComponentInChildren<RectTransform>().GetWorldCorners(w);
+			var corners = new Vector3[4];
+			GetComponentInChildren<RectTransform>().GetWorldCorners(corners);
 			// Centre of the counter rect, found as the midpoint of its bottom-left and top-right
 			// world corners.
-			var v = (w[0] + w[2]) * 0.5f;
+			var center = (corners[0] + corners[2]) * 0.5f;
 
 			_effectsCount++;
-			var spriteRenderer = FlyEffect.CreateFlyEffect(counterEffect, lo._transform.position, v, () => {
+			var spriteRenderer = FlyEffect.CreateFlyEffect(counterEffect, lo._transform.position, center, () => {
 				_effectsCount--;
 				_countLeft--;
 				// Clamps at zero so extra deliveries cannot make the counter go negative.

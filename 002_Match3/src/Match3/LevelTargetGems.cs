@@ -53,13 +53,13 @@ namespace Match3
 		public override void AddOne(object levelObject) {
 			LevelObject lo = (LevelObject) levelObject;
 			
-			var w = new Vector3[4];
-			GetComponentInChildren<RectTransform>().GetWorldCorners(w);
-			var v = (w[0] + w[2]) * 0.5f;
+			var corners = new Vector3[4];
+			GetComponentInChildren<RectTransform>().GetWorldCorners(corners);
+			var center = (corners[0] + corners[2]) * 0.5f;
 
 			_effectsCount++;
 			// The count goes down on arrival; it can drop below zero.
-			FlyEffect.CreateFlyEffect(counterEffect, lo._transform.position, v, () =>
+			FlyEffect.CreateFlyEffect(counterEffect, lo._transform.position, center, () =>
 			{
 				_effectsCount--;
 				_countLeft--;

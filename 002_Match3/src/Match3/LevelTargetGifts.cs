@@ -57,12 +57,12 @@ namespace Match3
 		public override void AddOne(object cellObject) {
 			LevelObject lo = (LevelObject) cellObject;
 			
-			var w = new Vector3[4];
-			GetComponentInChildren<RectTransform>().GetWorldCorners(w);
-			var v = (w[0] + w[2]) * 0.5f;
+			var corners = new Vector3[4];
+			GetComponentInChildren<RectTransform>().GetWorldCorners(corners);
+			var center = (corners[0] + corners[2]) * 0.5f;
 
 			_effectsCount++;
-			FlyEffect.CreateFlyEffect(counterEffect, lo._transform.position, v, () =>
+			FlyEffect.CreateFlyEffect(counterEffect, lo._transform.position, center, () =>
 			{
 				_effectsCount--;
 				_countLeft--;

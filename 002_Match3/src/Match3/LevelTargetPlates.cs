@@ -26,10 +26,8 @@ namespace Match3
 		{
 			base.Start();
 			_animator = GetComponent<Animator>();
-			// Only a 12 by 9 grid is scanned, so plates in cells outside x 0..11, y 0..8 are never
-			// counted or tracked.
-			for (int y = 0; y < 9; y++)
-				for (int x = 0; x < 12; x++)
+			for (int y = 0; y < Level.height; y++)
+				for (int x = 0; x < Level.width; x++)
 					if (_level.cells[x, y] != null && _level.cells[x, y].data.countPlates > 0)
 					{
 						_cellsWithPlates.Add(_level.cells[x, y]);
@@ -74,20 +72,20 @@ namespace Match3
 			GetComponentInChildren<RectTransform>().GetWorldCorners(corners);
 			// The target point is the centre of the counter's world rectangle, taken from its
 			// bottom-left and top-right corners.
-			var p = (corners[0] + corners[2]) * .5f;
-			var c = (p + levelCell._transform.position) * .5f;
-			var rv = p - levelCell._transform.position;
-			var l = rv.magnitude;
-			rv.Normalize();
+			var target = (corners[0] + corners[2]) * .5f;
+			var middle = (target + levelCell._transform.position) * .5f;
+			var direction = target - levelCell._transform.position;
+			var distance = direction.magnitude;
+			direction.Normalize();
 			// The curve's middle is pushed sideways by up to a fifth of the distance, capped at 2
 			// units, so effects from nearby cells spread out without swinging far on long paths.
-			c += (Vector3)Random.insideUnitCircle*Mathf.Min(l * .2f, 2f);
-			var c1 = c - rv * l * .25f;
-			var c2 = c + rv * l * .25f;
+			middle += (Vector3)Random.insideUnitCircle*Mathf.Min(distance * .2f, 2f);
+			var c1 = middle - direction * distance * .25f;
+			var c2 = middle + direction * distance * .25f;
 			// Six points along the curve at t = 1/6 up to 6/6, so the last point is exactly on the
 			// counter.
 			for (int k = 0; k < 6; k++)
-				item.points.Add(FlyEffect.Bezier(levelCell._transform.position, c1, c2, p, (k + 1) / 6f));
+				item.points.Add(FlyEffect.Bezier(levelCell._transform.position, c1, c2, target, (k + 1) / 6f));
 			item.acceleration *= Random.Range(.9f, 1.1f);
 			item.startSpeed *= Random.Range(.9f, 1.1f);
 			item.onEndAction = () =>
