@@ -737,9 +737,9 @@ public class GameData : MonoBehaviour
         Debug.Log("Apartments: " + apartmentsData.Count);
         Debug.Log("Apartment Items: " + apartmentsItemsData.Count);
 
-        foreach (var b in apartmentsItemsData)
+        foreach (var item in apartmentsItemsData)
         {
-            int id = b.id;
+            int id = item.id;
             if (apartmentsItemsData.Count(t => t.id == id) > 1)
             {
                 Debug.Log("Duplicate Apartment Item Id: " + id);
@@ -888,14 +888,14 @@ public class GameData : MonoBehaviour
 
         if (data.ContainsKey(ApartmentsKey))
         {
-            var l = (List<object>)data[ApartmentsKey];
+            var apartmentsList = (List<object>)data[ApartmentsKey];
 
             apartmentsInfo = new List<ApartmentInfo>();
-            foreach (var a in l)
+            foreach (var apartmentData in apartmentsList)
             {
-                var ap = new ApartmentInfo();
-                ap.ReadData(a);
-                apartmentsInfo.Add(ap);
+                var apartment = new ApartmentInfo();
+                apartment.ReadData(apartmentData);
+                apartmentsInfo.Add(apartment);
             }
         }
         else
@@ -904,14 +904,14 @@ public class GameData : MonoBehaviour
         }
         if (data.ContainsKey(ItemsKey))
         {
-            var l = (List<object>)data[ItemsKey];
+            var itemsList = (List<object>)data[ItemsKey];
 
             apartmentItems = new List<ApartmentItemInfo>();
-            foreach (var a in l)
+            foreach (var itemData in itemsList)
             {
-                var ap = new ApartmentItemInfo();
-                ap.ReadData(a);
-                apartmentItems.Add(ap);
+                var item = new ApartmentItemInfo();
+                item.ReadData(itemData);
+                apartmentItems.Add(item);
             }
         }
         else
@@ -939,14 +939,14 @@ public class GameData : MonoBehaviour
         }
         if (data.ContainsKey(AchievementsKey))
         {
-            var l = (List<object>)data[AchievementsKey];
+            var achievementsList = (List<object>)data[AchievementsKey];
 
             achievementsInfo = new List<AchievementInfo>();
-            foreach (var a in l)
+            foreach (var achievementData in achievementsList)
             {
-                var ap = new AchievementInfo();
-                ap.ReadData(a);
-                achievementsInfo.Add(ap);
+                var achievement = new AchievementInfo();
+                achievement.ReadData(achievementData);
+                achievementsInfo.Add(achievement);
             }
         }
         else
@@ -1028,12 +1028,12 @@ public class GameData : MonoBehaviour
             Singleton<AndroidNotificationManager>.Instance.ScheduleLocalNotification("Cat Flat", ScriptLocalization.Get("[NotificationReminder2]"), (int)new TimeSpan(47, 30, 0).TotalSeconds);
             if (RoomItemManager.instance != null && RoomItemManager.instance.GetPetAmount(0) > 0)
             {
-                var t = nextFeedingTime.Subtract(DateTime.UtcNow);
+                var timeToFeeding = nextFeedingTime.Subtract(DateTime.UtcNow);
                 // A feeding reminder is only set if feeding lies in the future and a pet is
                 // present.
-                if (t.TotalSeconds > 0)
+                if (timeToFeeding.TotalSeconds > 0)
                 {
-                    Singleton<AndroidNotificationManager>.Instance.ScheduleLocalNotification("Cat Flat", ScriptLocalization.Get("[NotificationReminder3Feed]"), (int)t.TotalSeconds);
+                    Singleton<AndroidNotificationManager>.Instance.ScheduleLocalNotification("Cat Flat", ScriptLocalization.Get("[NotificationReminder3Feed]"), (int)timeToFeeding.TotalSeconds);
                 }
             }
         }

@@ -303,9 +303,8 @@ public class LevelTutorialController : TutorialControllerBase
 					};
 					Match3.LevelCell swapCell = null;
 					for (int i = 0; i < offsets.Length; i++) {
-						// Bounds of a 12 by 9 board are fixed here, not read from the cells array.
-						if (offsets [i].x >= 0f && offsets [i].x < 12f &&
-							offsets [i].y >= 0f && offsets [i].y < 9f) {
+						if (offsets [i].x >= 0f && offsets [i].x < Match3.Level.width &&
+							offsets [i].y >= 0f && offsets [i].y < Match3.Level.height) {
 							swapCell = Match3.Level.instance.cells [(int)offsets [i].x, (int)offsets [i].y];
 							if (swapCell != null && swapCell.levelObject != null && 
                                 swapCell.levelObject.CanMove && 

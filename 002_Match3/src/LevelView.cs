@@ -68,11 +68,11 @@ public class LevelView : MonoBehaviour
 
 	void AddParameter(string parameterName, object value)
 	{
-		GameObject t = Instantiate<GameObject>(levelParameterPrefab);
-		t.transform.FindChild("Text").GetComponent<Text>().text = parameterName + ":";
+		GameObject parameter = Instantiate<GameObject>(levelParameterPrefab);
+		parameter.transform.FindChild("Text").GetComponent<Text>().text = parameterName + ":";
 		// Concatenating with an empty string turns a null value into an empty label instead of
 		// throwing.
-		t.transform.FindChild("Value").GetComponent<Text>().text = value + "";
-		t.transform.SetParent(transform, false);
+		parameter.transform.FindChild("Value").GetComponent<Text>().text = value + "";
+		parameter.transform.SetParent(transform, false);
 	}
 }

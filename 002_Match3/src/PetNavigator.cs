@@ -162,12 +162,12 @@ public class PetNavigator : MonoBehaviour
 
     void MarkMap(Bounds b, PetAI petAI = null)
     {
-        Vector4 v = GetLocalBounds(b);
+        Vector4 localBounds = GetLocalBounds(b);
 
-        int minX = (int)v.x;
-        int maxX = (int)v.y;
-        int minY = (int)v.z;
-        int maxY = (int)v.w;
+        int minX = (int)localBounds.x;
+        int maxX = (int)localBounds.y;
+        int minY = (int)localBounds.z;
+        int maxY = (int)localBounds.w;
 
         for (int i = minX; i <= maxX; i++)
         {

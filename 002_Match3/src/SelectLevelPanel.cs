@@ -75,9 +75,9 @@ public class SelectLevelPanel : MonoBehaviour
 		// and childCount would not drop, looping forever.
 		while (levelsListRoot.childCount > 0)
 		{
-			Transform t = levelsListRoot.GetChild(0);
-			t.SetParent(null);
-			Destroy(t.gameObject);
+			Transform child = levelsListRoot.GetChild(0);
+			child.SetParent(null);
+			Destroy(child.gameObject);
 		}
 
 		foreach (ServerLevelInfo serverLevel in from t in levels

@@ -118,8 +118,8 @@ public class TutorialTargetCell : TutorialBase {
 
     public override void StartTutorial() {
         // The loop order of row then column must match the index formula in EndTutorial.
-        for (int row = 0; row < 9; row++) {
-            for (int col = 0; col < 12; col++) {
+        for (int row = 0; row < Level.height; row++) {
+            for (int col = 0; col < Level.width; col++) {
                 LevelCell cell = Level.instance.cells[col, row];
                 if (cell != null) {
                     cellProperty.Add(new System.Collections.Generic.KeyValuePair<LevelCell, LevelCell.ActionProperty>(cell, cell.CellActionProperty));
@@ -164,10 +164,10 @@ public class TutorialTargetCell : TutorialBase {
         }
 
         int idx = 0;
-        for (int row = 0; row < 9; row++) {
-            for (int col = 0; col < 12; col++) {
+        for (int row = 0; row < Level.height; row++) {
+            for (int col = 0; col < Level.width; col++) {
                 // For example, row 2, column 3 gives index 27.
-                idx = row * 12 + col;
+                idx = row * Level.width + col;
 
                 if (cellProperty[idx].Key != null) {
                     cellProperty[idx].Key.CellActionProperty = cellProperty[idx].Value;
@@ -179,7 +179,7 @@ public class TutorialTargetCell : TutorialBase {
     }
 
     private bool IsValidCell(int x, int y) {
-        return x >= 0 && x < 12
-            && y >= 0 && y < 9;
+        return x >= 0 && x < Level.width
+            && y >= 0 && y < Level.height;
     }
 }

@@ -237,12 +237,12 @@ namespace Match3
         void AutoPlacePortalsClick()
         {
             RegisterUndo();
-            for (int x = 0; x < 12; x++)
+            for (int x = 0; x < Level.width; x++)
             {
                 LevelCell last = null;
-                // Rows run from 8 down to 0, so last is always the nearer cell above the current
+                // Rows run from the top down, so last is always the nearer cell above the current
                 // one.
-                for (int y = 8; y > -1; y--)
+                for (int y = Level.height - 1; y > -1; y--)
                 {
                     var cell = level.cells[x, y];
                     if (cell != null)
@@ -358,12 +358,12 @@ namespace Match3
         private LevelData SerializeLevel()
         {
             var data = level.levelData;
-            // Cells are rebuilt row by row (y outer, x inner), so the list index is x + y * 12,
+            // Cells are rebuilt row by row (y outer, x inner), so the list index is x + y * width,
             // with null for holes. OnGUI shows this same index as a label.
             data.cells.Clear();
-            for (int y = 0; y < 9; y++)
+            for (int y = 0; y < Level.height; y++)
             {
-                for (int x = 0; x < 12; x++)
+                for (int x = 0; x < Level.width; x++)
                 {
                     var cell = level.cells[x, y];
                     LevelCellData cellData = null;
@@ -464,9 +464,9 @@ namespace Match3
             savedlevelData = level.levelData;
             savedlevelData.cells.Clear();
 
-            for (int y = 0; y < 9; y++)
+            for (int y = 0; y < Level.height; y++)
             {
-                for (int x = 0; x < 12; x++)
+                for (int x = 0; x < Level.width; x++)
                 {
                     var cell = level.cells[x, y];
                     LevelCellData cellData = null;
@@ -1214,9 +1214,9 @@ namespace Match3
         void OnFillAllCellsClick()
         {
             RegisterUndo();
-            for (int x = 0; x < 12; x++)
+            for (int x = 0; x < Level.width; x++)
             {
-                for (int y = 0; y < 9; y++)
+                for (int y = 0; y < Level.height; y++)
                 {
                     LevelCell cell = level.cells[x, y];
                     if (!cell)
@@ -1537,11 +1537,11 @@ namespace Match3
 
                 if (mode == Mode.SetSpawners)
                 {
-                    for (int y = 0; y < 9; y++)
+                    for (int y = 0; y < Level.height; y++)
                     {
-                        for (int x = 0; x < 12; x++)
+                        for (int x = 0; x < Level.width; x++)
                         {
-                            int resIndexForLabel = x + y * 12;
+                            int resIndexForLabel = x + y * Level.width;
                             var p = cam.WorldToScreenPoint(new Vector3(x - 0.5f, y - 0.5f));
                             // Screen y runs up from the bottom while GUI y runs down from the top,
                             // so y is flipped.

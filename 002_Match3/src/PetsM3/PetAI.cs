@@ -360,12 +360,12 @@ namespace PetsM3
 		{
 			// On the final cell the next index is clamped to the current one so the occupancy
 			// check stays in range.
-			int num = this.navIndex + 1;
-			if (num >= this.navigation.Count)
+			int nextIndex = this.navIndex + 1;
+			if (nextIndex >= this.navigation.Count)
 			{
-				num = this.navIndex;
+				nextIndex = this.navIndex;
 			}
-			if (PetNavigator.instance.IsCellOccupiedByAnotherPet(this.navigation[this.navIndex], this.navigation[num], this))
+			if (PetNavigator.instance.IsCellOccupiedByAnotherPet(this.navigation[this.navIndex], this.navigation[nextIndex], this))
 			{
 				// Random wanders get a 50% chance to pick a new path when blocked; targeted moves
 				// always stop.
@@ -385,8 +385,8 @@ namespace PetsM3
 			this.SetPosition(Vector3.MoveTowards(position, pathPosition, maxDistanceDelta * Time.deltaTime));
 			// Maps depth to 0..1: z at maxDistance gives 0 (minHeight), z at minDistance gives 1
 			// (maxHeight); Lerp clamps values outside.
-			float num2 = (this.item.transform.position.z - RoomItemManager.instance.maxDistance) / (RoomItemManager.instance.minDistance - RoomItemManager.instance.maxDistance);
-			this.item.transform.position = new Vector3(this.item.transform.position.x, Mathf.Lerp(RoomItemManager.instance.minHeight, RoomItemManager.instance.maxHeight, num2), this.item.transform.position.z);
+			float heightFactor = (this.item.transform.position.z - RoomItemManager.instance.maxDistance) / (RoomItemManager.instance.minDistance - RoomItemManager.instance.maxDistance);
+			this.item.transform.position = new Vector3(this.item.transform.position.x, Mathf.Lerp(RoomItemManager.instance.minHeight, RoomItemManager.instance.maxHeight, heightFactor), this.item.transform.position.z);
 			// The extra 180 degree yaw turns the model to face its travel direction; the model
 			// evidently faces backward in local space.
 			this.item.transform.rotation = Quaternion.Slerp(this.item.transform.rotation, Quaternion.LookRotation(pathPosition - position) * Quaternion.Euler(0f, 180f, 0f), 5f * Time.deltaTime);
