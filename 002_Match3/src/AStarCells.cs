@@ -32,7 +32,7 @@ public class AStarCells
 	{
 		// Returns the point itself when free; otherwise the first free cell at distance 1 is
 		// returned at once, else the nearest by Manhattan distance.
-		if (map[(int)point.x, (int)point.y] == 0) {
+		if (map[point.x, point.y] == 0) {
 			return point;
 		}
 		Vector2i closest = new Vector2i();
@@ -74,7 +74,7 @@ public class AStarCells
 
 	public bool FindPath(Vector2i start, Vector2i finish)
 	{
-		return FindPath((int)start.x, (int)start.y, (int)finish.x, (int)finish.y);
+		return FindPath(start.x, start.y, finish.x, finish.y);
 	}
 
 	public bool FindPathStart(int StartX, int StartY, int FinishX, int FinishY)
@@ -153,7 +153,7 @@ public class AStarCells
 		Vector2i current = white_list[0].index;
 		// white_list is a binary min-heap on cost; the root is taken by swapping in the last
 		// element.
-		wasThere[(int)current.x, (int)current.y] = true;
+		wasThere[current.x, current.y] = true;
 
 		temp = white_list[0];
 		white_list[0] = white_list[white_list_count - 1];
@@ -199,7 +199,7 @@ public class AStarCells
 			}
 			Vector2i parent = black_list[black_list_count - 1].index;
 			ushort parentCostStart = black_list[black_list_count - 1].costStart;
-			if (wasThere[(int)next.x, (int)next.y]) {
+			if (wasThere[next.x, next.y]) {
 				continue;
 			}
 
@@ -304,7 +304,7 @@ public class AStarCells
 			// Casts to ushort, so costs wrap past 65535 on very large maps.
 			return (ushort)(Mathf.Abs(x1 - x2) + Mathf.Abs(y1 - y2));
 		}
-		return (ushort)Mathf.RoundToInt(Mathf.Sqrt((float)((x1 - x2) * (x1 - x2) + (y1 - y2) * (y1 - y2))));
+		return (ushort)Mathf.RoundToInt(Mathf.Sqrt((x1 - x2) * (x1 - x2) + (y1 - y2) * (y1 - y2)));
 	}
 
 	public struct AStarList

@@ -143,8 +143,7 @@ public class GameData : MonoBehaviour
 
     private bool IsNeededResetGPAchievement(string id)
     {
-        var res = PlayerPrefs.GetInt("AchievementIDToReset_" + id, 0) != 0;
-        return res;
+        return PlayerPrefs.GetInt("AchievementIDToReset_" + id, 0) != 0;
     }
     private void ResetGPAchievement(string id, bool needReset)
     {
@@ -475,7 +474,7 @@ public class GameData : MonoBehaviour
         // with 20 total steps gives 0.3 * 20 = 6 steps. The 0.00001 offset stops float error such
         // as 5.9999 truncating to 5. The result is the number of steps still missing and can be
         // zero or negative.
-        float percentOfLocalAchievement = (float)newCounterValue / (float)targetCounter;
+        float percentOfLocalAchievement = (float)newCounterValue / targetCounter;
         int currentGPAchievementSteps = (int)(gpAchievement.TotalSteps * percentOfLocalAchievement + 0.00001f);
         var stepsToIncrement = currentGPAchievementSteps - gpAchievement.CurrentSteps;
         Debug.Log("Real stepsToIncrement: " + stepsToIncrement);
@@ -484,7 +483,7 @@ public class GameData : MonoBehaviour
         // Example: delta 5, 20 steps, target 100 gives 1 step.
         if (IsNeededResetGPAchievement(gpAchievement.Id))
         {
-            float multiplier = (float)gpAchievement.TotalSteps / (float)targetCounter;
+            float multiplier = (float)gpAchievement.TotalSteps / targetCounter;
             stepsToIncrement = (int)((deltaValue * multiplier) + 0.00001f);
             ResetGPAchievement(gpAchievement.Id, false);
             Debug.Log("new stepsToIncrement: " + stepsToIncrement + " float: " + ((deltaValue * multiplier) + 0.00001f));
@@ -616,8 +615,7 @@ public class GameData : MonoBehaviour
 
     Texture2D GetSaveCoverImage()
     {
-        Texture2D tex2D = Resources.Load("icon") as Texture2D;
-        return tex2D;
+        return Resources.Load("icon") as Texture2D;
     }
 
     // Save to disk
@@ -1276,8 +1274,7 @@ public class GameData : MonoBehaviour
             Debug.Log("room == null");
             return 0f;
         }
-        var percent = Mathf.Clamp01((float)GetCurrentGlory(room) / (float)GetGloryCountToAllStars(room));
-        return percent;
+        return Mathf.Clamp01((float)GetCurrentGlory(room) / GetGloryCountToAllStars(room));
     }
 
     public int GetCurrentGlory(ApartmentInfo room)

@@ -383,7 +383,7 @@ public class MainMenuController : MonoBehaviour
         // The laser is created lazily on first toggle and reused afterwards.
         if (laserScript == null && laserPrefab != null)
         {
-            GameObject go = Instantiate(laserPrefab, laserParentTransform) as GameObject;
+            GameObject go = Instantiate(laserPrefab, laserParentTransform);
             // Uses the prefab's world position as the local offset under laserParentTransform.
             go.transform.localPosition = laserPrefab.transform.position;
 

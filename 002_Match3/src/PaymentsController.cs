@@ -139,7 +139,7 @@ public class PaymentsController : MonoBehaviour
 
 	internal void ShowBuyCrystalsDialog()
 	{
-		GameObject buyCrystalsDialogGO = (GameObject)Instantiate (Resources.Load<GameObject> ("UI/BuyCrystalsDialog"));
+		GameObject buyCrystalsDialogGO = Instantiate (Resources.Load<GameObject> ("UI/BuyCrystalsDialog"));
 		buyCrystalsDialogGO.GetComponent<WindowBase>().Show ();
 	}
 

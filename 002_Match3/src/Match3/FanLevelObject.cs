@@ -64,7 +64,7 @@ namespace Match3
 			base.Awake();
 			// The step-count label lives on the fans canvas, not under this object, so OnDestroy
 			// removes it separately.
-			text = ((GameObject) Instantiate(Resources.Load<GameObject>("LevelObjects/Helpers/FanText"))).GetComponent<Text>();
+			text = Instantiate(Resources.Load<GameObject>("LevelObjects/Helpers/FanText")).GetComponent<Text>();
 			textGroup = text.GetComponent<CanvasGroup>();
 			cam = Camera.main;
 
@@ -89,8 +89,8 @@ namespace Match3
 			// Fades the step label in while steps remain and out at zero, over about 0.2 seconds.
 			if (_steps > 0) _fanTextAlpha = Mathf.Clamp01(_fanTextAlpha + Time.deltaTime * 5);
 			else _fanTextAlpha = Mathf.Clamp01(_fanTextAlpha - Time.deltaTime * 5);
-			var pp = _fanAlpha * _fanTextAlpha;
-			if (textGroup) textGroup.alpha = pp;
+			var textAlpha = _fanAlpha * _fanTextAlpha;
+			if (textGroup) textGroup.alpha = textAlpha;
 
 			// Eases between idle (0) and working (1) over roughly 0.3 seconds; speed and air
 			// opacity follow this value.

@@ -197,7 +197,7 @@ namespace Match3
                 // levelObjectBlockerId indexes levelObjectsLockers directly; an id past the array
                 // end throws.
                 GameObject lockerPrefab = level.levelObjectsLockers[cell.data.levelObjectBlockerId];
-                GameObject lockerGO = (GameObject)GameObject.Instantiate(lockerPrefab, transform.position, Quaternion.identity);
+                GameObject lockerGO = GameObject.Instantiate(lockerPrefab, transform.position, Quaternion.identity);
                 locker = lockerGO.GetComponent<LevelObjectLocker>();
                 locker.prefabSource = lockerPrefab;
                 locker.Init(this);

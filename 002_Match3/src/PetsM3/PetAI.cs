@@ -466,11 +466,11 @@ namespace PetsM3
 			else
 			{
 				string[] texts = PetMonologues.instance.GetRandomMessage(eventName.ToString());
-				int it = 0;
-				while (it < texts.Length)
+				int index = 0;
+				while (index < texts.Length)
 				{
-					yield return new WaitForSeconds(PetMessage.Show(this.item.transform, ScriptLocalization.Get("Monologues/" + texts[it]), out this.petMessage));
-					it++;
+					yield return new WaitForSeconds(PetMessage.Show(this.item.transform, ScriptLocalization.Get("Monologues/" + texts[index]), out this.petMessage));
+					index++;
 				}
 			}
 			// One frame of delay before clearing state so the last bubble's hide finishes first.
