@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 12 (the level server from the startup scene) and 11 (the level editor). The server
+/// The level server from the startup scene, and the level editor. The server
 /// starts with the game's levels 0 to 5 by the user Editor.
 /// </summary>
 public class EditorAndServerTests

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 4: the main menu's values and the windows its buttons open.</summary>
+/// <summary>The main menu's values and the windows its buttons open.</summary>
 public class MainMenuTests
 {
     [Fact]

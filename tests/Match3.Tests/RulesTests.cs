@@ -4,7 +4,7 @@ using System.Reflection;
 using SA.Common.Pattern;
 using Xunit;
 
-/// <summary>The rules that the jobs rest on: lives, stars and glory, counters, bonuses.</summary>
+/// <summary>The rules that play rests on: lives, stars and glory, counters, bonuses.</summary>
 public class RulesTests
 {
     /// <summary>A rule of GameData's own, some of them internal to the game.</summary>

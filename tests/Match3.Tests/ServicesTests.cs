@@ -4,7 +4,7 @@ using I2.Loc;
 using SA.Common.Pattern;
 using Xunit;
 
-/// <summary>Jobs 13 to 17: crystals, achievements, settings, rewarded ads and reminders.</summary>
+/// <summary>Crystals, achievements, settings, rewarded ads and reminders.</summary>
 public class ServicesTests
 {
     [Fact]

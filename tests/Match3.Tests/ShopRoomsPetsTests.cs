@@ -4,7 +4,7 @@ using PetsM3;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 5, 6 and 7: the shop, the rooms and the pets.</summary>
+/// <summary>The shop, the rooms and the pets.</summary>
 public class ShopRoomsPetsTests
 {
     [Fact]

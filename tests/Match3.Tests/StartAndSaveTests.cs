@@ -6,7 +6,7 @@ using SerializationExtentions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 2 and 3: start-up with consent, and progress saved and read back.</summary>
+/// <summary>Start-up with consent, and progress saved and read back.</summary>
 public class StartAndSaveTests
 {
     [Fact]
