@@ -69,7 +69,7 @@ public class GameData : MonoBehaviour
     const byte SilverMoneyKey = 1;
     const byte GoldMoneyKey = 2;
     const byte CurrentRoomIdKey = 3;
-    const byte TotalPlayTime = 4;
+    const byte TotalPlayTimeKey = 4;
     const byte NextFeedingTimeKey = 6;
     const byte FullLifeTimeKey = 7;
     const byte ShownRewardedAdsCountKey = 8;
@@ -663,7 +663,7 @@ public class GameData : MonoBehaviour
         data[SilverMoneyKey] = silverMoney;
         data[GoldMoneyKey] = goldMoney;
         data[CurrentRoomIdKey] = currentRoomId;
-        data[TotalPlayTime] = totalPlayTime;
+        data[TotalPlayTimeKey] = totalPlayTime;
         data[NextFeedingTimeKey] = nextFeedingTime;
         data[FullLifeTimeKey] = fullLifeTime;
         data[LevelIndexKey] = currentLevel;
@@ -801,8 +801,8 @@ public class GameData : MonoBehaviour
                     var google = dataBytes.GetObject<Dictionary<byte, object>>();
                     var prefs = playerPrefsDataBytes.GetObject<Dictionary<byte, object>>();
 
-                    var totalPlayTimeFromGoogle = google.ContainsKey(TotalPlayTime) ? google.GetFloat(TotalPlayTime) : 0;
-                    var totalPlayTimeFromPrefs = prefs.ContainsKey(TotalPlayTime) ? prefs.GetFloat(TotalPlayTime) : 0;
+                    var totalPlayTimeFromGoogle = google.ContainsKey(TotalPlayTimeKey) ? google.GetFloat(TotalPlayTimeKey) : 0;
+                    var totalPlayTimeFromPrefs = prefs.ContainsKey(TotalPlayTimeKey) ? prefs.GetFloat(TotalPlayTimeKey) : 0;
                     Debug.Log("totalPlayTimeFromGoogle: " + totalPlayTimeFromGoogle + " totalPlayTimeFromPrefs: " + totalPlayTimeFromPrefs);
                     // The copy with the larger total play time wins. The local copy is then pushed
                     // back to the cloud so both copies match.
@@ -875,7 +875,7 @@ public class GameData : MonoBehaviour
         silverMoney = data.ContainsKey(SilverMoneyKey) ? data.GetInt32(SilverMoneyKey) : 0;
         goldMoney = data.ContainsKey(GoldMoneyKey) ? data.GetInt32(GoldMoneyKey) : 0;
         currentRoomId = data.ContainsKey(CurrentRoomIdKey) ? data.GetInt32(CurrentRoomIdKey) : 0;
-        totalPlayTime = data.ContainsKey(TotalPlayTime) ? data.GetFloat(TotalPlayTime) : 0f;
+        totalPlayTime = data.ContainsKey(TotalPlayTimeKey) ? data.GetFloat(TotalPlayTimeKey) : 0f;
         // A save without a feeding time is due for feeding one minute after loading.
         nextFeedingTime = data.ContainsKey(NextFeedingTimeKey) ? (System.DateTime)data[NextFeedingTimeKey] : System.DateTime.UtcNow.AddMinutes(1);
         fullLifeTime = data.ContainsKey(FullLifeTimeKey) ? (System.DateTime)data[FullLifeTimeKey] : System.DateTime.UtcNow;
@@ -1331,10 +1331,10 @@ public class GameData : MonoBehaviour
         // is passed on as the new value.
         if (counters.ContainsKey(counter) && counters[counter] != null)
         {
-            var tempObj = counters[counter];
-            if (tempObj is int)
+            var storedValue = counters[counter];
+            if (storedValue is int)
             {
-                valueToLeave = (int)tempObj + value;
+                valueToLeave = (int)storedValue + value;
                 counters[counter] = valueToLeave;
             }
             else
@@ -1356,10 +1356,10 @@ public class GameData : MonoBehaviour
     {
         if (counters.ContainsKey(counter) && counters[counter] != null)
         {
-            var tempObj = counters[counter];
-            if (tempObj is int)
+            var storedValue = counters[counter];
+            if (storedValue is int)
             {
-                return (int)tempObj;
+                return (int)storedValue;
             }
             Debug.LogError("Counter \"" + counter + "\" has wrong type: " + counters[counter].GetType());
         }

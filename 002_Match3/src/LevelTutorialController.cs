@@ -148,12 +148,12 @@ public class LevelTutorialController : TutorialControllerBase
 				alignVector.y = -canvasHeight / 4f;
 				break;
 		}
-		RectTransform charaterRT = this.characterGO.transform as RectTransform;
-		charaterRT.anchoredPosition = alignVector;
+		RectTransform characterRT = this.characterGO.transform as RectTransform;
+		characterRT.anchoredPosition = alignVector;
 
-		ITutorialCharacter charater = this.characterGO.GetComponent<ITutorialCharacter> ();
-		if (charater != null) {
-			charater.ShowMessage(this.currentTutorial.message);
+		ITutorialCharacter character = this.characterGO.GetComponent<ITutorialCharacter> ();
+		if (character != null) {
+			character.ShowMessage(this.currentTutorial.message);
 		}
 	}
 

@@ -192,7 +192,7 @@ namespace Match3
                 }
             }
             // Two super bonuses swapped together hit every free piece on the 12x9 board.
-            if (isDounbleSuperBonus)
+            if (isDoubleSuperBonus)
             {
                 Level level = Level.instance;
                 Level.stats.super_bonuses_double_exploded++;
@@ -214,7 +214,7 @@ namespace Match3
             Level.instance._updateMatches = true;
         }
 
-        internal bool isDounbleSuperBonus
+        internal bool isDoubleSuperBonus
         {
             get
             {

@@ -18,7 +18,7 @@ namespace Match3
 		public float rotateSpeed = 360;
 
 		public float currentSpeed = 60;
-		private float _rotateVelosity;
+		private float _rotateVelocity;
 
 		public Transform fanSprite;
 		public Transform fanAirSprite;
@@ -32,7 +32,7 @@ namespace Match3
 		internal bool isWorks;
 		private float _workPhase;
 		public float currentT;
-		private float _tVelosity;
+		private float _tVelocity;
 
 		internal class Movement {
 			public LevelCell from;
@@ -94,7 +94,7 @@ namespace Match3
 
 			// Eases between idle (0) and working (1) over roughly 0.3 seconds; speed and air
 			// opacity follow this value.
-			currentT = Mathf.SmoothDamp(currentT, isWorks ? 1 : 0, ref _tVelosity, 0.3f);
+			currentT = Mathf.SmoothDamp(currentT, isWorks ? 1 : 0, ref _tVelocity, 0.3f);
 			currentSpeed = Mathf.Lerp(idleSpeed, rotateSpeed, currentT);
 			fanSprite.Rotate(0, 0, currentSpeed * level.deltaTime);
 			fanAirSprite.Rotate(0, 0, currentSpeed * level.deltaTime * Mathf.Lerp(0.25f, 0.35f, currentT));

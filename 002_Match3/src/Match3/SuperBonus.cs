@@ -79,7 +79,7 @@ namespace Match3
 			if (newState == LevelObjectState.ChangingStay) {
 				// A double super bonus is handled elsewhere. Otherwise the larger of the two
 				// swapped ids is used as the colour.
-				if (action.isDounbleSuperBonus) return;
+				if (action.isDoubleSuperBonus) return;
 				var mId = Mathf.Max(action.fromMatchId, action.toMatchId);
 				Boom(mId);
 			}
