@@ -7,27 +7,27 @@ namespace BelroRel
 		/// <summary>
 		/// One shared generator, not thread-safe for use from several threads.
 		/// </summary>
-		public static System.Random r = new System.Random();
+		public static System.Random random = new System.Random();
 
 		public static double NextDouble()
 		{
-			return r.NextDouble();
+			return random.NextDouble();
 		}
 
 		public static float NextFloat()
 		{
-			return (float)r.NextDouble();
+			return (float)random.NextDouble();
 		}
 
 		public static int Next(int maxValue)
 		{
-			return r.Next(maxValue);
+			return random.Next(maxValue);
 		}
 
 		public static int Next(int minValue, int maxValue)
 		{
 			// maxValue is exclusive: Next(3, 7) returns 3 to 6.
-			return minValue + r.Next(maxValue - minValue);
+			return minValue + random.Next(maxValue - minValue);
 		}
 
 		public static float NextFloat(MinMaxFloatValue value)
@@ -38,12 +38,12 @@ namespace BelroRel
 		public static int Next(MinMaxIntValue value)
 		{
 			// Both bounds inclusive: min 2, max 5 gives 2 to 5.
-			return value.min + r.Next(value.max - value.min + 1);
+			return value.min + random.Next(value.max - value.min + 1);
 		}
 
 		public static int NextDelta(MinMaxIntValue value)
 		{
-			return r.Next(value.max - value.min + 1);
+			return random.Next(value.max - value.min + 1);
 		}
 
 		// picks an index with probability proportional to its weight
